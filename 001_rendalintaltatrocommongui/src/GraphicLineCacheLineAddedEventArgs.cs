@@ -1,0 +1,7 @@
+namespace rendalin.taltatro.commongui
+{
+    /// <summary>
+    /// Graphic line cache line added event handler
+    /// </summary>
+    public delegate void GraphicLineCacheLineAddedEventHandler(object sender, GraphicLineCacheLineAddedEventArgs e);
+}

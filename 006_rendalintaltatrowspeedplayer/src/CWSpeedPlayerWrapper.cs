@@ -1,0 +1,142 @@
+using System;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+using System.Threading;
+
+namespace rendalin.taltatro.wspeedplayer
+{
+	public class CWSpeedPlayerWrapper : IDisposable
+	{
+		private unsafe CWSpeedPlayer* m_ptWSpeedPlayer;
+		private object m_tLocker;
+
+		public unsafe CWSpeedPlayerWrapper()
+		{
+			this.m_tLocker = new object();
+			// If this 48-byte allocation returns null, the field stays null and every public
+			// method does nothing.
+			CWSpeedPlayer* @new = (CWSpeedPlayer*)Module1.@new(48u);
+			bool flag = false;
+			CWSpeedPlayer* ptr2;
+			try
+			{
+				if (@new != null)
+				{
+					CWSpeedPlayer* ptr = Module1.yr(@new);
+					flag = true;
+					ptr2 = ptr;
+				}
+				else
+				{
+					ptr2 = null;
+					flag = true;
+				}
+			}
+			finally
+			{
+				// flag stays false only if the call on the new block throws; the block is then
+				// freed here so it does not leak, and the exception still propagates.
+				if (!flag)
+				{
+					Module1.delete((void*)@new);
+				}
+			}
+			this.m_ptWSpeedPlayer = ptr2;
+		}
+
+		private unsafe void ReleasePlayer()
+		{
+			Monitor.Enter(this.m_tLocker);
+
+			CWSpeedPlayer* ptWSpeedPlayerLoc1;
+			CWSpeedPlayer* ptWSpeedPlayer = this.m_ptWSpeedPlayer;
+			if (ptWSpeedPlayer != null)
+			{
+				ptWSpeedPlayerLoc1 = ptWSpeedPlayer;
+				Module1.ys(ptWSpeedPlayerLoc1);
+				Module1.delete((void*)ptWSpeedPlayerLoc1);
+				// Nulling the field under the lock makes a second release do nothing, and makes
+				// the public methods below skip the native calls.
+				this.m_ptWSpeedPlayer = null;
+			}
+
+			Monitor.Exit(this.m_tLocker);
+		}
+
+		private unsafe void FinalizePlayer()
+		{
+			Monitor.Enter(this.m_tLocker);
+
+			CWSpeedPlayer* ptWSpeedPlayerLoc1;
+			CWSpeedPlayer* ptWSpeedPlayer = this.m_ptWSpeedPlayer;
+			if (ptWSpeedPlayer != null)
+			{
+				ptWSpeedPlayerLoc1 = ptWSpeedPlayer;
+				Module1.ys(ptWSpeedPlayerLoc1);
+				Module1.delete((void*)ptWSpeedPlayerLoc1);
+				this.m_ptWSpeedPlayer = null;
+			}
+
+			Monitor.Exit(this.m_tLocker);
+		}
+
+		public unsafe void SetDemodBW(double aDemodBW)
+		{
+			// The field is read once, so the null check and the call use the same pointer.
+			CWSpeedPlayer* ptWSpeedPlayer = this.m_ptWSpeedPlayer;
+			if (ptWSpeedPlayer != null)
+			{
+				Module1.yu(ptWSpeedPlayer, aDemodBW);
+			}
+		}
+
+		public unsafe void SetFreqOffset(double aFreqOffset)
+		{
+			CWSpeedPlayer* ptWSpeedPlayer = this.m_ptWSpeedPlayer;
+			if (ptWSpeedPlayer != null)
+			{
+				Module1.yw(ptWSpeedPlayer, aFreqOffset);
+			}
+		}
+
+		public unsafe void Pause()
+		{
+			CWSpeedPlayer* ptWSpeedPlayer = this.m_ptWSpeedPlayer;
+			if (ptWSpeedPlayer != null)
+			{
+				Module1.yx(ptWSpeedPlayer);
+			}
+
+		}
+
+		public unsafe void Unpause()
+		{
+			CWSpeedPlayer* ptWSpeedPlayer = this.m_ptWSpeedPlayer;
+			if (ptWSpeedPlayer != null)
+			{
+				Module1.yy(ptWSpeedPlayer);
+			}
+
+		}
+
+		[HandleProcessCorruptedStateExceptions]
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+		{
+			// Dispose() passes true; false is the finalization path.
+			if (A_0)
+			{
+				this.ReleasePlayer();
+			}
+			else
+			{
+				this.FinalizePlayer();
+			}
+		}
+
+		public void Dispose()
+		{
+			this.Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+	}
+}

@@ -1,0 +1,140 @@
+using System;
+using System.Linq;
+using System.Collections.Generic;
+using libpxgfnet;
+using rendalin.taltatro.common;
+
+namespace rendalin.taltatro.pxgfutils
+{
+	/// <summary>
+	/// Class for creating PxGF chunks of IQ samples stored as two 32-bit floats.
+	/// </summary>
+	public class ChunkBuilderSFIQ
+	{
+		#region Members
+		
+		/// <summary>
+		/// Upper limit on samples per chunk; a constructor argument of zero or above this falls
+		/// back to it.
+		/// </summary>
+		public const uint MAX_SAMPLE_SETS_PER_CHUNK = 0x1FFD;
+
+		/// <summary>
+		/// Event to be called when chunk is built
+		/// </summary>
+		public event Action<PxgfChunk_SFIQ> ChunkBuilt;
+
+		/// <summary>
+		/// Raw memory buffers for chunk samples
+		/// </summary>
+		private TComplexf[] m_SampleBuffer;
+		
+		/// <summary>
+		/// Index into <see cref="m_SampleBuffer"/>
+		/// </summary>
+		private int m_SampleBufferIdx;
+
+		/// <summary>
+		/// Store the timestamp for the last received samples for flushing
+		/// </summary>
+		private DateTime m_tLastReceivedTimestamp;
+		
+		#endregion
+		
+		#region Properties
+		
+		/// <summary>
+		/// Get the number of samples currently in the buffer
+		/// </summary>
+		public int SampleCount
+		{
+			// Counts only samples not yet emitted as a full chunk, so it stays below the chunk
+			// size between calls.
+			get { return m_SampleBufferIdx; }
+		}
+		
+		#endregion
+		
+		#region Constructor
+		
+		/// <summary>
+		/// The chunk size is fixed for the builder's lifetime; 0 or any value over 0x1FFD gives a
+		/// buffer of 0x1FFD samples.
+		/// </summary>
+		public ChunkBuilderSFIQ(uint aSamplesPerChunk = MAX_SAMPLE_SETS_PER_CHUNK)
+		{
+			// Flush() before any write stamps its chunk with this minimum timestamp.
+			m_tLastReceivedTimestamp = PxgfChunk.MIN_PXGF_TIMESTAMP;
+			if (aSamplesPerChunk == 0 || aSamplesPerChunk > MAX_SAMPLE_SETS_PER_CHUNK)
+			{
+				aSamplesPerChunk = MAX_SAMPLE_SETS_PER_CHUNK;
+			}
+			this.m_SampleBuffer = new TComplexf[aSamplesPerChunk];
+			this.m_SampleBufferIdx = 0;
+		}
+		
+		#endregion
+		
+		#region Write Methods
+		
+		public void WriteSamples(DateTime aTimestamp, IEnumerable<TComplexI16> aSamples)
+		{
+			// Every input type is converted to TComplexf and routed through the TComplexf
+			// overload.
+			WriteSamples(aTimestamp, aSamples.Select((aSample) => (TComplexf)aSample));
+		}
+		
+		public void WriteSamples(DateTime aTimestamp, IEnumerable<TComplexI32> aSamples)
+		{
+			WriteSamples(aTimestamp, aSamples.Select((aSample) => (TComplexf)aSample));
+		}
+		
+		public void WriteSamples(DateTime aTimestamp, IEnumerable<TComplexf> aSamples)
+		{
+			// Store the timestamp for flusing
+			m_tLastReceivedTimestamp = aTimestamp;
+			// The handler list is read once per call, so handlers attached mid-call apply from the
+			// next call.
+			var callback = ChunkBuilt; // Single point-of-access event pointer
+			foreach (var sample in aSamples)
+			{
+				this.m_SampleBuffer[this.m_SampleBufferIdx++] = sample;
+				if (m_SampleBufferIdx == m_SampleBuffer.Length)
+				{
+					// The index is reset before the handler runs, so the handler sees an empty
+					// builder.
+					m_SampleBufferIdx = 0;
+					// With no handler attached, a full buffer is reset and its samples are
+					// dropped.
+					if (callback != null)
+					{
+						// A chunk carries the timestamp of the call that completed it, not of its
+						// first sample.
+						var chunk = new PxgfChunk_SFIQ(aTimestamp, m_SampleBuffer);
+						callback(chunk);
+					}
+				}
+			}
+		}
+		
+		public void WriteSamples(DateTime aTimestamp, IEnumerable<TComplex> aSamples)
+		{
+			WriteSamples(aTimestamp, aSamples.Select((aSample) => (TComplexf)aSample));
+		}
+		
+		public PxgfChunk_SFIQ Flush()
+		{
+			return Flush(m_tLastReceivedTimestamp);
+		}
+		
+		public PxgfChunk_SFIQ Flush(DateTime aTimestamp)
+		{
+			// Takes only the filled part; an empty buffer yields a chunk with zero samples.
+			var subset = m_SampleBuffer.Where((aSample, aIdx) => aIdx < m_SampleBufferIdx).ToArray();
+			m_SampleBufferIdx = 0;
+			return new PxgfChunk_SFIQ(aTimestamp, subset);
+		}
+		
+		#endregion
+	}
+}
