@@ -6,7 +6,7 @@ using System.Runtime.ExceptionServices;
 
 namespace rendalin.taltatro.filter
 {
-	public class Filter : System.IDisposable
+	public partial class Filter : System.IDisposable
 	{
 		#region Declarations
 		
