@@ -39,13 +39,9 @@ namespace rendalin.taltatro.commongui
 				Marshal.FreeHGlobal(this.m_tBufferStart);
 				this.m_tBufferStart = IntPtr.Zero;
 			}
-			// Room for 2*H-1 rows. For example, H=3 gives 5 rows, so the window can slide forward
-			// H-1 rows before it must jump back.
+			// Room for 2*H rows. For example, H=3 gives 6 rows, so the window can slide forward
+			// H rows before it must jump back.
 			int nAllocSize = 2 * this.PixelWidth * this.PixelHeight * 4;
-			if(this.PixelHeight>1)
-			{
-				nAllocSize -= this.PixelWidth * 4;
-			}
 			this.m_tBufferStart = Marshal.AllocHGlobal(nAllocSize);
 			this.m_tBufferEnd = IntPtr.Add(this.m_tBufferStart, nAllocSize);
 			this.m_tBmpStart = this.m_tBmpEnd = this.m_tBmpWrite = this.m_tBufferStart;
@@ -72,7 +68,7 @@ namespace rendalin.taltatro.commongui
 						// Once the window is over height, the newest row is also copied over the
 						// oldest row at m_tBmpStart before the start moves past it. By the time
 						// the buffer end is reached, the block's front already holds the latest
-						// H-1 rows.
+						// H rows.
 						IntPtr srcPtr = IntPtr.Subtract(new IntPtr(pBmpDataPtr), this.Stride);
 						UInt32* pSrcDataPtr = (UInt32*)srcPtr.ToPointer();
 						UInt32* pDestDataPtr = (UInt32*)this.m_tBmpStart.ToPointer();

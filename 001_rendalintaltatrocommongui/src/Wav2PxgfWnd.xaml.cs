@@ -322,11 +322,12 @@ namespace rendalin.taltatro.commongui
             Status = Wav2PxgfConverterGUIStatus.Running;
 
             // Start asynchronous conversion (it returns a Task object)
-            UInt64 aCarrierFrequencyHz = (UInt64)(1000000 * CarrierFrequency);
+            // The carrier is entered in MHz and the converter takes micro-hertz.
+            UInt64 aCarrierFrequencyMicroHz = (UInt64)(1.0e12 * CarrierFrequency);
             // The first continuation runs only on a fault. The second is chained to the first and
             // runs in every case, because a skipped continuation counts as cancelled, so the state
             // always returns to ReadyToStart.
-            m_tWav2PxgfConverter.Start(m_tInputFileTextBox.Text, m_tOutputFileTextBox.Text, Timestamp.ToUniversalTime(), aCarrierFrequencyHz, delegate(double aProgress) { _On_ConvertProgress(aProgress); }).ContinueWith(delegate(Task aPreceding) { _OnWav2PxgfConverterFaulted(aPreceding.Exception.InnerException); },
+            m_tWav2PxgfConverter.Start(m_tInputFileTextBox.Text, m_tOutputFileTextBox.Text, Timestamp.ToUniversalTime(), aCarrierFrequencyMicroHz, delegate(double aProgress) { _On_ConvertProgress(aProgress); }).ContinueWith(delegate(Task aPreceding) { _OnWav2PxgfConverterFaulted(aPreceding.Exception.InnerException); },
                                                       CancellationToken.None,                 // no CancellationToken used for this method
                                                       TaskContinuationOptions.OnlyOnFaulted,  // Launch a task for this continuation only if "Start" is faulted (threw an uncaught exception)
                                                       aUISchedulerUIThread                    // GUI synchronizer
