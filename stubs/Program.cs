@@ -1,0 +1,39 @@
+// Stand-ins for servers that run beside the hardware, for trying the program without it. The
+// first argument picks the mode:
+//   receiver <port> <serial> <product>   a receiver server on 127.0.0.1:<port> serving one
+//                                        receiver (see StandInReceiverServer)
+using System;
+using System.Threading;
+
+namespace rendalin.taltatro.stubs
+{
+    internal static class Program
+    {
+        private static int Main(string[] aArgs)
+        {
+            string lMode = (aArgs.Length > 0) ? aArgs[0] : String.Empty;
+            switch (lMode)
+            {
+            case "receiver":
+                return _RunReceiver(aArgs);
+            default:
+                Console.Error.WriteLine("usage: stubs receiver <port> <serial> <product>");
+                return 1;
+            }
+        }
+
+        private static int _RunReceiver(string[] aArgs)
+        {
+            if (aArgs.Length != 4)
+            {
+                Console.Error.WriteLine("usage: stubs receiver <port> <serial> <product>");
+                return 1;
+            }
+            StandInReceiverServer lServer = new StandInReceiverServer(ushort.Parse(aArgs[1]), aArgs[2], aArgs[3]);
+            lServer.Start();
+            Console.WriteLine("Stand-in receiver " + aArgs[2] + " (" + aArgs[3] + ") on 127.0.0.1:" + aArgs[1] + "; Ctrl+C stops it.");
+            Thread.Sleep(Timeout.Infinite);
+            return 0;
+        }
+    }
+}
