@@ -157,7 +157,7 @@ namespace libpxgfnet{
   
 //--------------------------------------------------------------------------
 //  class PxgfReader
-  public class PxgfReader : IDisposable {
+  public partial class PxgfReader : IDisposable {
     private object m_tLocker;
     private unsafe libpxgf.PxgfReader *m_pImp;
 
