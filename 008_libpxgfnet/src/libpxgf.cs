@@ -121,7 +121,8 @@ namespace libpxgf{
 //--------------------------------------------------------------------------
   /// <summary>
   /// Reads chunks from a device into a buffer that grows to the largest chunk met, skipping bytes
-  /// up to the next valid header; the byte order of each chunk is taken from its sync word.
+  /// up to the next valid header; the byte order of each chunk is taken from its sync word. Only
+  /// the bytes of the next chunk are taken from the device.
   /// </summary>
   public unsafe struct PxgfReader{
     public struct Scanner{
@@ -188,6 +189,7 @@ namespace libpxgf{
     public PxgfChunk* ReadChunk(){
       while (true) {
         Int32 lAvail = scanner.m_nEnd - scanner.m_nPos;
+        Int32 lNeed  = PxgfChunk.HEADER_LENGTH;
         if (lAvail >= PxgfChunk.HEADER_LENGTH) {
           byte* lHeader = m_pBuffer + scanner.m_nPos;
           UInt32 lSync  = Unsafe.ReadUnaligned<UInt32>(lHeader);
@@ -219,12 +221,14 @@ namespace libpxgf{
             m_pBuffer     = (byte*)NativeMemory.Realloc(m_pBuffer, (nuint)lSize);
             m_nBufferSize = lSize;
           }
+          lNeed = lSize;
         }
-        // Keep the unscanned bytes at the start of the buffer and fill the rest from the device.
+        // Keep the unscanned bytes at the start of the buffer and take from the device only what
+        // the next header or chunk still needs, so the device stays at the end of the last chunk.
         new Span<byte>(m_pBuffer + scanner.m_nPos, lAvail).CopyTo(new Span<byte>(m_pBuffer, lAvail));
         scanner.m_nPos = 0;
         scanner.m_nEnd = lAvail;
-        Int32 lRead = m_pDevice->Read(m_pBuffer + lAvail, m_nBufferSize - lAvail);
+        Int32 lRead = m_pDevice->Read(m_pBuffer + lAvail, lNeed - lAvail);
         if (lRead <= 0) {
           return null;
         }
