@@ -87,13 +87,13 @@ namespace rendalin.taltatro.pxgfutils
          { //Reads samples
             Int64 tmpLong = FilePosition;
             var samples = new TComplexI16[aSampleCount];
-            // Returns fewer than aSampleCount samples near end of file; unfilled slots stay zero
-            // in the array.
+            // Returns fewer than aSampleCount samples near end of file; the chunk takes only
+            // those, not the unfilled slots.
             Int32 nRead = _ReadSamples(samples);
             // When no samples are read, null is returned, which ends GetChunkEnumerable.
             if (nRead > 0)
             {
-               tReturn = new PxgfChunk_SSIQ(DateTime.UtcNow, samples.ToArray());
+               tReturn = new PxgfChunk_SSIQ(DateTime.UtcNow, samples.Take(nRead).ToArray());
                // Counts file bytes actually consumed, not samples, so the one-second threshold
                // matches ByteRate.
                Int64 lChunkSize = FilePosition - tmpLong;
