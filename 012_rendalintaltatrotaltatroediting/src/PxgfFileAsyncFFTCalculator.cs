@@ -262,7 +262,7 @@ namespace rendalin.taltatro.taltatroediting
 
                 // No samples are used until a sample-rate chunk has been seen, so all earlier
                 // chunks are skipped.
-                if (lChunk.Type == libpxgfnet.EPxgfChunkType.PxgfChunkType_SampleRate)
+                if (lChunk.Type == libpxgfnet.PxgfChunkType.SampleRate)
                 {
                     lHasFile = true;
 
@@ -380,7 +380,7 @@ namespace rendalin.taltatro.taltatroediting
                         .Where((Double aSample, Int32 aIdx) => (aIdx >= lStartIdx) && (aIdx <= lEndIdx))
                         .ToArray();
 
-                    return common.ArrayResizeInterpolator.ResizeInterpolate(lResampleInput, aFFTSamples.Length, common.ArrayResizeInterpolation.LINEAR);
+                    return common.ArrayResizeInterpolator.ResizeInterpolate(lResampleInput, aFFTSamples.Length, common.ArrayResizeInterpolation.Linear);
                 }
                 else
                 {
@@ -388,7 +388,7 @@ namespace rendalin.taltatro.taltatroediting
                     // spectrum shrinks to 1024 bins placed at 512..1535, and the rest stays 0.
                     var lResampleIndex = (Int32)(aFFTSamples.Length / lScale);
 
-                    var lResampled = common.ArrayResizeInterpolator.ResizeInterpolate(aFFTSamples, lResampleIndex, common.ArrayResizeInterpolation.LINEAR);
+                    var lResampled = common.ArrayResizeInterpolator.ResizeInterpolate(aFFTSamples, lResampleIndex, common.ArrayResizeInterpolation.Linear);
 
                     var lResult = new double[aFFTSamples.Length];
 
