@@ -2,6 +2,8 @@
 // first argument picks the mode:
 //   receiver <port> <serial> <product>   a receiver server on 127.0.0.1:<port> serving one
 //                                        receiver (see StandInReceiverServer)
+//   stream [port]                        a PXGF stream server on 127.0.0.1:[port] (12000 by
+//                                        default) printing the chunks (see StandInStreamServer)
 using System;
 using System.Threading;
 
@@ -16,8 +18,11 @@ namespace rendalin.taltatro.stubs
             {
             case "receiver":
                 return _RunReceiver(aArgs);
+            case "stream":
+                return _RunStream(aArgs);
             default:
                 Console.Error.WriteLine("usage: stubs receiver <port> <serial> <product>");
+                Console.Error.WriteLine("       stubs stream [port]");
                 return 1;
             }
         }
@@ -32,6 +37,21 @@ namespace rendalin.taltatro.stubs
             StandInReceiverServer lServer = new StandInReceiverServer(ushort.Parse(aArgs[1]), aArgs[2], aArgs[3]);
             lServer.Start();
             Console.WriteLine("Stand-in receiver " + aArgs[2] + " (" + aArgs[3] + ") on 127.0.0.1:" + aArgs[1] + "; Ctrl+C stops it.");
+            Thread.Sleep(Timeout.Infinite);
+            return 0;
+        }
+
+        private static int _RunStream(string[] aArgs)
+        {
+            if (aArgs.Length > 2)
+            {
+                Console.Error.WriteLine("usage: stubs stream [port]");
+                return 1;
+            }
+            ushort lPort = (aArgs.Length == 2) ? ushort.Parse(aArgs[1]) : (ushort)12000;
+            StandInStreamServer lServer = new StandInStreamServer(lPort);
+            lServer.Start();
+            Console.WriteLine("Stand-in stream server on 127.0.0.1:" + lPort + "; Ctrl+C stops it.");
             Thread.Sleep(Timeout.Infinite);
             return 0;
         }

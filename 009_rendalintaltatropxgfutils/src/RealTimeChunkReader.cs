@@ -166,6 +166,9 @@ namespace rendalin.taltatro.pxgfutils
                         if (Status == ChunkReaderStatus.Stop)
                             break;
                     }
+                    // The break above only leaves the wait: without this the chunk was still handed on after Stop.
+                    if (Status == ChunkReaderStatus.Stop)
+                        break;
                     
                     lRefSampleCount += (ulong)lPxgfChunk.GetSampleCount();
 

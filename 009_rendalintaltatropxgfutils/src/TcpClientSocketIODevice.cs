@@ -123,7 +123,9 @@ namespace rendalin.taltatro.pxgfutils
 				try
 				{
 					tSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-					tSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.DontLinger, false);
+					// DontLinger is a Windows socket option: elsewhere setting it throws, which failed every connect.
+					if (OperatingSystem.IsWindows())
+						tSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.DontLinger, false);
 					tSocket.SendTimeout = 500;
 					IAsyncResult tConnectResult = tSocket.BeginConnect(Host, Port, null, null);
 					// The wait result is ignored; success is judged by Connected, so a connect
@@ -175,7 +177,9 @@ namespace rendalin.taltatro.pxgfutils
 		{
 			_StopConnectionWatch();
 			m_boWatchConnection = true;
-			m_tConnectionWatchTask = Task.Factory.StartNew(_ConnectionWatch);
+			// On its own thread: the watcher blocks for its whole life, and a pool thread held so
+			// starves the pool the connect completes on, so connects timed out on two cores.
+			m_tConnectionWatchTask = Task.Factory.StartNew(_ConnectionWatch, TaskCreationOptions.LongRunning);
 		}
 
 		private void _StopConnectionWatch()
