@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using libpxgfnet;
 using rendalin.taltatro.pxgfutils;
 using rendalin.taltatro.stubs;
@@ -102,6 +103,61 @@ namespace rendalin.taltatro.tests
             Assert.Throws<ArgumentException>(() => new PxgfFileEnumerator(lReader, lHalf, lHalf));
             lReader.CloseFile();
             Assert.Throws<InvalidOperationException>(() => new PxgfFileEnumerator(lReader));
+        }
+
+        /// <summary>
+        /// Playing as the main window joins it: the file's chunks, paced by the real-time reader,
+        /// written by a PxgfWriter on the TCP device, all reach the stream server in order.
+        /// </summary>
+        [Fact]
+        public async Task PlayingDeliversTheRecordingToTheStreamServer()
+        {
+            System.Net.Sockets.TcpListener lFree = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            lFree.Start();
+            ushort lPort = (ushort)((System.Net.IPEndPoint)lFree.LocalEndpoint).Port;
+            lFree.Stop();
+            StandInStreamServer lServer = new StandInStreamServer(lPort);
+            System.Collections.Concurrent.ConcurrentQueue<PxgfChunkType> lReceived = new System.Collections.Concurrent.ConcurrentQueue<PxgfChunkType>();
+            lServer.ChunkRead += aChunk => lReceived.Enqueue(aChunk.Type);
+            lServer.Start();
+            TcpClientSocketIODevice lDevice = new TcpClientSocketIODevice() { Host = "127.0.0.1", Port = lPort };
+            try
+            {
+                lDevice.AutoConnect = true;
+                for (int i = 0; i < 200 && !lDevice.IsConnected; i++)
+                {
+                    await Task.Delay(50);
+                }
+                Assert.True(lDevice.IsConnected);
+
+                PxgfWriter lWriter = new PxgfWriter(lDevice);
+                PxgfFileReader lReader = new PxgfFileReader();
+                lReader.OpenFile(m_strPxgf);
+                PxgfChunkType[] lExpected = lReader.GetChunkEnumerable().Select(c => c.Type).ToArray();
+
+                RealTimeChunkReader lPlayer = new RealTimeChunkReader();
+                lPlayer.ChunkRead += (s, aChunk) => lWriter.Write(aChunk).Flush();
+                System.Diagnostics.Stopwatch lWatch = System.Diagnostics.Stopwatch.StartNew();
+                lPlayer.Read(new PxgfFileEnumerator(lReader));
+                while (lPlayer.Status != ChunkReaderStatus.Stop && lWatch.ElapsedMilliseconds < 10000)
+                {
+                    await Task.Delay(20);
+                }
+                // 0.6 s of recording is played in real time
+                Assert.InRange(lWatch.ElapsedMilliseconds, 450, 5000);
+                for (int i = 0; i < 100 && lReceived.Count < lExpected.Length; i++)
+                {
+                    await Task.Delay(50);
+                }
+                Assert.Equal(lExpected, lReceived);
+                lReader.CloseFile();
+            }
+            finally
+            {
+                lDevice.AutoConnect = false;
+                lDevice.Disconnect();
+                lServer.Stop();
+            }
         }
 
         private static List<PxgfChunk> _Walk(IEnumerator<PxgfChunk> aEnumerator, int aMax)
