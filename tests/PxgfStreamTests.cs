@@ -12,6 +12,10 @@ using rendalin.taltatro.pxgfutils;
 using rendalin.taltatro.stubs;
 using Xunit;
 
+// The pacing and connection tests measure time: run the test classes one after another, so that
+// blocking work of other classes does not starve the thread pool under them on a small machine.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace rendalin.taltatro.tests
 {
     public class PxgfStreamTests
@@ -63,14 +67,15 @@ namespace rendalin.taltatro.tests
         [Fact]
         public async Task RealTimeChunkReader_PauseHoldsTheClock_ResumeGoesOn_StopEnds()
         {
-            // 50 chunks of 20 ms.
+            // Chunks of 20 ms, far more than the test lets play, so that the recording never ends
+            // before the pause.
             var lReader = new RealTimeChunkReader();
             int lCount = 0, lAfterStop = 0;
             var lStatuses = new List<ChunkReaderStatus>();
             lReader.ChunkRead += (aSender, aChunk) => { Interlocked.Increment(ref lCount); if (lReader.Status == ChunkReaderStatus.Stop) ++lAfterStop; };
             lReader.PropertyChanged += (aSender, aArgs) => { lock (lStatuses) lStatuses.Add(lReader.Status); };
 
-            lReader.Read(_Recording(10000, 50, 200).GetEnumerator());
+            lReader.Read(_Recording(10000, 1000, 200).GetEnumerator());
             await _WaitFor(() => lCount >= 3);
             lReader.Pause();
             await Task.Delay(30);

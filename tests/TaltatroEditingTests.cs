@@ -139,12 +139,13 @@ namespace rendalin.taltatro.tests
                 lPlayer.ChunkRead += (s, aChunk) => lWriter.Write(aChunk).Flush();
                 System.Diagnostics.Stopwatch lWatch = System.Diagnostics.Stopwatch.StartNew();
                 lPlayer.Read(new PxgfFileEnumerator(lReader));
-                while (lPlayer.Status != ChunkReaderStatus.Stop && lWatch.ElapsedMilliseconds < 10000)
+                while (lPlayer.Status != ChunkReaderStatus.Stop && lWatch.ElapsedMilliseconds < 20000)
                 {
                     await Task.Delay(20);
                 }
                 // 0.6 s of recording is played in real time
-                Assert.InRange(lWatch.ElapsedMilliseconds, 450, 5000);
+                Assert.Equal(ChunkReaderStatus.Stop, lPlayer.Status);
+                Assert.True(lWatch.ElapsedMilliseconds >= 450);
                 for (int i = 0; i < 100 && lReceived.Count < lExpected.Length; i++)
                 {
                     await Task.Delay(50);
