@@ -134,18 +134,35 @@ namespace rendalin.taltatro.tests
         }
 
         [Fact]
-        public void U3_FileWriterAndDevicesOpenAndClose()
+        public void U3_FileWriterWritesChunksAndKeepsMetadata()
         {
             string lFile = Path.Combine(m_strDir, "u3.pxgf");
             var lWriter = new PxgfFileWriter();
             lWriter.OpenFile(lFile);
             Assert.True(lWriter.IsFileOpen);
-            Assert.Equal(lFile, lWriter.File);
+            // 500 samples before any sample rate, then 2 more seconds at 1 kHz; the last chunk is no sample chunk
+            var lChunks = new PxgfChunk[] { new PxgfChunk_SSR(TIMESTAMP, new short[500]), new PxgfChunk_CF(CARRIER_UHZ),
+                                            new PxgfChunk_BW(800000000), new PxgfChunk_SIQP(true), new PxgfChunk_DBFS(3),
+                                            new PxgfChunk_SR(1000000000), new PxgfChunk_SSIQ(TIMESTAMP.AddSeconds(1), new TComplexI16[1000]),
+                                            new PxgfChunk_SSIQ(TIMESTAMP.AddSeconds(2), new TComplexI16[1000]), new PxgfChunk_TXT("note") };
+            foreach (var lChunk in lChunks)
+                lWriter.Write(lChunk);
+            var lWritten = new PxgfMetaData { Timestamp = lWriter.Timestamp, Bandwidth = lWriter.Bandwidth, CarrierFrequency = lWriter.CarrierFrequency,
+                                              dbFullScaleLevel = lWriter.DBFS, IsIQPacked = lWriter.IQPacked, SampleRate = lWriter.SampleRate, Text = lWriter.Message };
+            Assert.Equal(2.5, lWriter.WritenSecs, 6);
             lWriter.CloseFile();
             Assert.False(lWriter.IsFileOpen);
-            Assert.True(File.Exists(lFile));
 
             var lReader = new PxgfFileReader();
+            var lRead = _ReadAll(lReader, lFile);
+            Assert.Equal(lChunks.Select(c => c.Type), lRead.Select(c => c.Type));
+            Assert.Equal(lChunks.Select(c => c.GetSampleCount()), lRead.Select(c => c.GetSampleCount()));
+            Assert.Equal(new PxgfMetaData { Timestamp = TIMESTAMP.AddSeconds(2), Bandwidth = 800000000, CarrierFrequency = CARRIER_UHZ,
+                                            dbFullScaleLevel = 3, IsIQPacked = true, SampleRate = 1000000000, Text = "note" }, lWritten);
+            Assert.Equal(lWritten, lReader.GetCurrentMetaData());
+            Assert.Equal(2.5, lReader.ReadSecs, 6);
+            lReader.CloseFile();
+
             lReader.OpenFile(Path.Combine(m_strDir, "missing.pxgf"));
             Assert.False(lReader.IsFileOpen);
             Assert.Null(lReader.Read());
@@ -227,6 +244,51 @@ namespace rendalin.taltatro.tests
             if (aChannels == 1)
                 Assert.Equal(Enumerable.Range(0, 192000).Select(_Value), lChunks.SelectMany(c => c.GetSamplesI16()).Select(s => s.I));
             lReader.CloseFile();
+        }
+
+        [Fact]
+        public void U6_EightBitWavIsCentred()
+        {
+            // 48 kHz 8-bit I/Q: a 3000 Hz tone of amplitude 100 around 128, resampled by the converter
+            string lWav = Path.Combine(m_strDir, "u6b.wav");
+            var lData = new byte[2 * 24000];
+            for (int i = 0; i < 24000; i++)
+            {
+                lData[2 * i] = (byte)(128 + Math.Round(100 * Math.Cos(2 * Math.PI * 3000 * i / 48000)));
+                lData[2 * i + 1] = (byte)(128 + Math.Round(100 * Math.Sin(2 * Math.PI * 3000 * i / 48000)));
+            }
+            var lWriter = new WavFileWriter();
+            lWriter.OpenFile(lWav, 2, 48000, EWavFileBitsPerSample._8);
+            lWriter.Write(lData);
+            lWriter.CloseFile();
+            string lPxgf = Path.Combine(m_strDir, "u6b.pxgf");
+            Wav2PxgfConverter.ConvertSynchronous(lWav, lPxgf, TIMESTAMP, CARRIER_UHZ, null);
+            var lReader = new PxgfFileReader();
+            var lSamples = _ReadAll(lReader, lPxgf).SelectMany(c => c.GetSamplesDouble()).ToArray();
+            lReader.CloseFile();
+            Func<double, double> lMagnitude = aHz =>
+            {
+                double lRe = 0, lIm = 0;
+                for (int i = 0; i < lSamples.Length; i++)
+                {
+                    double lPhase = -2 * Math.PI * aHz * i / 384000;
+                    lRe += lSamples[i].I * Math.Cos(lPhase) - lSamples[i].Q * Math.Sin(lPhase);
+                    lIm += lSamples[i].I * Math.Sin(lPhase) + lSamples[i].Q * Math.Cos(lPhase);
+                }
+                return Math.Sqrt(lRe * lRe + lIm * lIm) / lSamples.Length;
+            };
+            Assert.InRange(lMagnitude(3000), 0.7, 0.85);
+            Assert.InRange(lMagnitude(0), 0, 0.01);
+
+            // Read as chunks, 128 is silence and 0 and 255 the ends of the scale
+            lWriter.OpenFile(lWav, 2, 48000, EWavFileBitsPerSample._8);
+            lWriter.Write(new byte[] { 128, 0, 255, 128 });
+            lWriter.CloseFile();
+            var lWavReader = new WavFilePxgfReader();
+            lWavReader.OpenFile(lWav);
+            var lI16 = lWavReader.GetChunkEnumerable(1000).SelectMany(c => c.GetSamplesI16()).ToArray();
+            lWavReader.CloseFile();
+            Assert.Equal(new short[] { 0, -32768, 32512, 0 }, lI16.SelectMany(s => new[] { s.I, s.Q }));
         }
 
         [Fact]

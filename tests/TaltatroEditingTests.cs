@@ -107,7 +107,8 @@ namespace rendalin.taltatro.tests
 
         /// <summary>
         /// Playing as the main window joins it: the file's chunks, paced by the real-time reader,
-        /// written by a PxgfWriter on the TCP device, all reach the stream server in order.
+        /// written by a PxgfWriter on the TCP device, all reach the stream server in order, the
+        /// leading header chunks included.
         /// </summary>
         [Fact]
         public async Task PlayingDeliversTheRecordingToTheStreamServer()
@@ -123,12 +124,9 @@ namespace rendalin.taltatro.tests
             TcpClientSocketIODevice lDevice = new TcpClientSocketIODevice() { Host = "127.0.0.1", Port = lPort };
             try
             {
+                // As Play does: connect, then read at once
                 lDevice.AutoConnect = true;
-                for (int i = 0; i < 200 && !lDevice.IsConnected; i++)
-                {
-                    await Task.Delay(50);
-                }
-                Assert.True(lDevice.IsConnected);
+                lDevice.Connect();
 
                 PxgfWriter lWriter = new PxgfWriter(lDevice);
                 PxgfFileReader lReader = new PxgfFileReader();
@@ -150,6 +148,7 @@ namespace rendalin.taltatro.tests
                 {
                     await Task.Delay(50);
                 }
+                Assert.Contains(PxgfChunkType.SampleRate, lExpected.Take(4));
                 Assert.Equal(lExpected, lReceived);
                 lReader.CloseFile();
             }

@@ -49,6 +49,54 @@ namespace rendalin.taltatro.pxgfutils
 			m_nNoSRSampleCount = 0;
 		}
 
+		/// <summary>
+		/// Writes the chunk and flushes it to the file. Value chunks set the matching metadata;
+		/// sample chunks set Timestamp and add their duration to WritenSecs at the sample rate in
+		/// force (micro-hertz). Samples written before any sample rate are counted once one comes.
+		/// </summary>
+		public void Write(PxgfChunk aChunk)
+		{
+			m_tWriter.Write(aChunk).Flush();
+
+			switch (aChunk.Type)
+			{
+				case PxgfChunkType.CarrierFrequency:
+					CarrierFrequency = ((PxgfChunk_CF)aChunk).CarrierFrequency;
+					break;
+				case PxgfChunkType.Bandwidth:
+					Bandwidth = ((PxgfChunk_BW)aChunk).Bandwidth;
+					break;
+				case PxgfChunkType.DBFS:
+					DBFS = ((PxgfChunk_DBFS)aChunk).DBFS;
+					break;
+				case PxgfChunkType.IQPacked:
+					IQPacked = ((PxgfChunk_SIQP)aChunk).IQPacked;
+					break;
+				case PxgfChunkType.Text:
+					Message = ((PxgfChunk_TXT)aChunk).Message;
+					break;
+				case PxgfChunkType.SampleRate:
+					SampleRate = ((PxgfChunk_SR)aChunk).SampleRate;
+					if (0 < SampleRate)
+					{
+						WritenSecs += m_nNoSRSampleCount * 1000000.0d / SampleRate;
+						m_nNoSRSampleCount = 0;
+					}
+					break;
+				default:
+					Timestamp = aChunk.GetTimestamp();
+					if (0 < SampleRate)
+					{
+						WritenSecs += aChunk.GetSampleCount() * 1000000.0d / SampleRate;
+					}
+					else
+					{
+						m_nNoSRSampleCount += aChunk.GetSampleCount();
+					}
+					break;
+			}
+		}
+
 		public bool IsFileOpen
 		{
 			get

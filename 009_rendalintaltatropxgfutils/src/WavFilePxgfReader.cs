@@ -18,7 +18,7 @@ namespace rendalin.taltatro.pxgfutils
       private static readonly Int16[] BYTE_TO_SHORT =
          Enumerable
             .Range(0, 256)
-            .Select(aByte => (Int16)(aByte << 8))
+            .Select(aByte => (Int16)((aByte - 128) << 8))
             .ToArray();
 
       private delegate void ReadSampleEventHandler(TComplexI16[] aSamples, Int32 aSampleIdx,

@@ -336,12 +336,12 @@ namespace rendalin.taltatro.pxgfutils
 
 			var lSamples = new TComplex[lSampleSetCount];
 
-			// Unsigned 8-bit values map onto 0..1 without recentring, so 128 gives about 0.502.
-			var C8bit_FloatConvert = 1.0 / byte.MaxValue;
+			// Unsigned 8-bit values are recentred around 128 onto -1..1, so 128 gives 0.
+			var C8bit_FloatConvert = 1.0 / 128;
 
 			for (int i = 0; i < lSamples.Length; i++)
 			{
-				lSamples[i].I = C8bit_FloatConvert * aRawSamples[i];
+				lSamples[i].I = C8bit_FloatConvert * (aRawSamples[i] - 128);
 				lSamples[i].Q = 0;
 			}
 
@@ -356,12 +356,12 @@ namespace rendalin.taltatro.pxgfutils
 
 			var lSamples = new TComplex[lSampleSetCount];
 
-			var C8bit_FloatConvert = 1.0 / byte.MaxValue;
+			var C8bit_FloatConvert = 1.0 / 128;
 
 			for (int i = 0; i < lSamples.Length; i++)
 			{
-				lSamples[i].I = C8bit_FloatConvert * aRawSamples[i * lSampleSetSize];
-				lSamples[i].Q = C8bit_FloatConvert * aRawSamples[i * lSampleSetSize + 1];
+				lSamples[i].I = C8bit_FloatConvert * (aRawSamples[i * lSampleSetSize] - 128);
+				lSamples[i].Q = C8bit_FloatConvert * (aRawSamples[i * lSampleSetSize + 1] - 128);
 			}
 
 			return lSamples;

@@ -65,7 +65,8 @@ namespace rendalin.taltatro.taltatroediting
             m_tFFTCalculator = new PxgfFileAsyncFFTCalculator();
             m_tFFTCalculator.FFTCalculated = _OnFFTCalculated;
             m_tFFTCalculator.ProgressDone = (aSender, aPercentDone) => Dispatcher.BeginInvoke(new Action(() => m_tSpectrumProgressBar.Value = aPercentDone));
-            m_tFFTCalculator.Finished = (aSender, aHasFile) => Dispatcher.BeginInvoke(new Action(_ResetSpectrumControls));
+            // A run ended by Open posts this after the next run started: its controls stay as they are.
+            m_tFFTCalculator.Finished = (aSender, aHasFile) => Dispatcher.BeginInvoke(new Action(() => { if (!m_tFFTCalculator.IsRunning) _ResetSpectrumControls(); }));
 
             m_tStreamDevice = new TcpClientSocketIODevice();
             m_tStreamParams = new PxgfInputParams() { Host = m_tStreamDevice.Host, Port = m_tStreamDevice.Port };
@@ -183,6 +184,8 @@ namespace rendalin.taltatro.taltatroediting
                 m_tStreamDevice.Host = m_tStreamParams.Host;
                 m_tStreamDevice.Port = m_tStreamParams.Port;
                 m_tStreamDevice.AutoConnect = true;
+                // Connected before reading, so the first chunks are not written to an unconnected device.
+                m_tStreamDevice.Connect();
 
                 m_tChunkReader.Read(new PxgfFileEnumerator(m_tPlayFileReader) { Loop = m_tLoopCheckBox.IsChecked == true });
                 m_tPlayer.Unpause();
@@ -243,6 +246,9 @@ namespace rendalin.taltatro.taltatroediting
             m_tPlayStopBtn.IsEnabled = lStatus != ChunkReaderStatus.Stop;
             m_tPlayPauseBtn.IsEnabled = lStatus == ChunkReaderStatus.Read;
             m_tPlayResumeBtn.IsEnabled = lStatus == ChunkReaderStatus.ReadPause;
+            // A recording played to its end stops playing as the Stop button does.
+            if (lStatus == ChunkReaderStatus.Stop && m_tPlayFileReader != null)
+                _StopPlaying();
         }
 
         private void m_tPlayerTextBox_KeyDown(object sender, KeyEventArgs e)
