@@ -9,7 +9,7 @@ namespace rendalin.taltatro.tests
 {
     public class SampleRateConverterTests
     {
-        private static TComplex[] Tone(double aFrequency, double aSampleRate, int aStart, int aCount)
+        internal static TComplex[] Tone(double aFrequency, double aSampleRate, int aStart, int aCount)
         {
             return Enumerable.Range(aStart, aCount).Select(n => new TComplex() { I = Math.Cos(2 * Math.PI * aFrequency * n / aSampleRate), Q = Math.Sin(2 * Math.PI * aFrequency * n / aSampleRate) }).ToArray();
         }

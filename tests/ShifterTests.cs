@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using rendalin.taltatro.common;
 using rendalin.taltatro.shifter;
@@ -8,18 +7,13 @@ namespace rendalin.taltatro.tests
 {
     public class ShifterTests
     {
-        private static TComplex[] Tone(double aFrequency, double aSampleRate, int aStart, int aCount)
-        {
-            return Enumerable.Range(aStart, aCount).Select(n => new TComplex() { I = Math.Cos(2 * Math.PI * aFrequency * n / aSampleRate), Q = Math.Sin(2 * Math.PI * aFrequency * n / aSampleRate) }).ToArray();
-        }
-
         [Fact]
         public void ShiftMovesToneToZeroWithContinuousPhase()
         {
             Shifter lShifter = new Shifter() { SampleRate = 48000, Frequency = 1000 };
             // two blocks in a row: the second one must go on with the phase of the first
-            TComplex[] lFirst = Tone(1000, 48000, 0, 1000);
-            TComplex[] lSecond = Tone(1000, 48000, 1000, 1000);
+            TComplex[] lFirst = SampleRateConverterTests.Tone(1000, 48000, 0, 1000);
+            TComplex[] lSecond = SampleRateConverterTests.Tone(1000, 48000, 1000, 1000);
             lShifter.Shift(lFirst);
             lShifter.Shift(lSecond);
             foreach (TComplex c in lFirst.Concat(lSecond))
@@ -30,7 +24,7 @@ namespace rendalin.taltatro.tests
 
             // a negative shift moves a tone at -500 Hz to zero as well
             lShifter.Frequency = -500;
-            TComplex[] lNegative = Tone(-500, 48000, 0, 300);
+            TComplex[] lNegative = SampleRateConverterTests.Tone(-500, 48000, 0, 300);
             lShifter.Shift(lNegative);
             Assert.All(lNegative, c => Assert.Equal(1.0, c.I, 6));
         }
