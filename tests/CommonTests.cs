@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using rendalin.taltatro.common;
 using Xunit;
 
@@ -85,6 +86,17 @@ namespace rendalin.taltatro.tests
                 lSplitter.Stop();
                 Assert.Equal(1, lCalls);
 
+                // without a progress handler, Stop still cancels a running split
+                string lBig = Path.Combine(lDir, "big.bin");
+                File.WriteAllBytes(lBig, new byte[64 << 20]);
+                Task lSplit = lSplitter.Start(lBig, Path.Combine(lDir, "quiet"), 4);
+                while (!File.Exists(Path.Combine(lDir, "quiet", "big_1.bin")) && !lSplit.IsCompleted)
+                {
+                }
+                lSplitter.Stop();
+                Assert.True(lSplit.IsCanceled);
+                Assert.False(File.Exists(Path.Combine(lDir, "quiet", "big_4.bin")));
+
                 Assert.Throws<ArgumentException>(() => FileSplitter.SplitSynchronous(lInput, lDir, 40001));
                 Assert.Throws<ArgumentException>(() => FileSplitter.SplitSynchronous(Path.Combine(lDir, "none.bin"), lDir, 2));
             }
@@ -96,7 +108,7 @@ namespace rendalin.taltatro.tests
 
         private class SlowSquare : ParallelCalculator<int, int>
         {
-            public SlowSquare() : base(x => { Thread.Sleep((10 - x) * 5); return x * x; }) { }
+            public SlowSquare() : base(x => { if (x < 0) throw new InvalidOperationException(); Thread.Sleep((10 - x) * 5); return x * x; }) { }
         }
 
         [Fact]
@@ -110,6 +122,16 @@ namespace rendalin.taltatro.tests
             }
             lCalc.WaitAllPendingTaks();
             Assert.Equal(Enumerable.Range(0, 10).Select(i => i * i), lResults);
+
+            // a throwing calculation still frees its slot, so later ones are admitted
+            for (int i = 0; i <= lCalc.MAX_TASKS; i++)
+            {
+                Assert.True(lCalc.EnqueueCalculation(-1, 2000));
+            }
+            lCalc.WaitAllPendingTaks();
+            Assert.True(lCalc.EnqueueCalculation(3, 2000, r => lResults.Enqueue(r)));
+            lCalc.WaitAllPendingTaks();
+            Assert.Equal(9, lResults.Last());
         }
 
         [Fact]

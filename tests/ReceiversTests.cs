@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Xml.Linq;
@@ -91,6 +92,9 @@ namespace rendalin.taltatro.tests
             Assert.Equal(lDescriptor, lParsed);
             Assert.Equal(lDescriptor.Name, lParsed.Name);
             Assert.Equal(lDescriptor.Settings, lParsed.Settings);
+            // equal by Id, so a renamed copy is the same key in a set
+            lParsed.Name = "renamed";
+            Assert.Single(new HashSet<ReceiverDescriptor> { lDescriptor, lParsed });
             Assert.Equal(new[] { lDescriptor.MinRxFrequency, lDescriptor.MaxRxFrequency, lDescriptor.MinDemodulatorBW, lDescriptor.MaxDemodulatorBW, lDescriptor.MinSquelchLevel, lDescriptor.MaxSquelchLevel },
                 new[] { lParsed.MinRxFrequency, lParsed.MaxRxFrequency, lParsed.MinDemodulatorBW, lParsed.MaxDemodulatorBW, lParsed.MinSquelchLevel, lParsed.MaxSquelchLevel });
             Assert.Equal(lDescriptor.SupportedDemodulators, lParsed.SupportedDemodulators);

@@ -18,6 +18,17 @@ namespace rendalin.taltatro.commongui
 			this.m_tBufferStart = this.m_tBufferEnd =this.m_tBmpStart = this.m_tBmpWrite = IntPtr.Zero;
 		}
 
+		/// <summary>
+		/// The unmanaged block is freed when the buffer is collected.
+		/// </summary>
+		~ScrollingARGBBitmapBuffer()
+		{
+			if(this.m_tBufferStart != IntPtr.Zero)
+			{
+				Marshal.FreeHGlobal(this.m_tBufferStart);
+			}
+		}
+
 		public int PixelWidth { get; private set; }
 		public int PixelHeight { get; private set; }
 		public int Stride { get { return 4*PixelWidth; } }

@@ -78,7 +78,7 @@ namespace rendalin.taltatro.commongui
             {
                 double aValue = (double)baseValue;
                 if (aValue < 0.0)
-                    return 0;
+                    return 0.0;
             }
             return baseValue;
         }

@@ -210,11 +210,11 @@ namespace rendalin.taltatro.common
                                 l_BufferOffset = 0;
                             }
 
+                            // throws an exception when the work item is about to end ;-)
+                            aCancellationToken.ThrowIfCancellationRequested();
+
                             if (aProgressHandler != null)
                             {
-                                // throws an exception when the work item is about to end ;-)
-                                aCancellationToken.ThrowIfCancellationRequested();
-
                                 // report progress
                                 FileSplitterProgress lProgressInfo = new FileSplitterProgress() { PartsDone = i + 1, 
                                                                                                   PartsToDo = aPartCount, 

@@ -61,21 +61,28 @@ namespace rendalin.taltatro.common
                     System.Threading.Thread.CurrentThread.CurrentCulture = System.Threading.Thread.CurrentThread.CurrentUICulture = CultureInfo.InvariantCulture;
 
                     // compute current
-                    TResult lRes = m_tCalculation(aInput);
-
-                    // make sure we do not post the results in any other order than the original one
+                    TResult lRes = default(TResult);
                     try
                     {
-                        // Waiting on the previous task keeps the handlers in enqueue order. A
-                        // failure in the previous task is ignored so that the chain keeps going.
-                        l_PrecedingTask.Wait();
+                        lRes = m_tCalculation(aInput);
                     }
-                    catch
+                    finally
                     {
-                    }
+                        // make sure we do not post the results in any other order than the original one
+                        try
+                        {
+                            // Waiting on the previous task keeps the handlers in enqueue order. A
+                            // failure in the previous task is ignored so that the chain keeps going.
+                            l_PrecedingTask.Wait();
+                        }
+                        catch
+                        {
+                        }
 
-                    // make sure max concurrent task count is respected
-                    m_tEnqueueSemaphore.Release();
+                        // make sure max concurrent task count is respected, also when the
+                        // calculation throws
+                        m_tEnqueueSemaphore.Release();
+                    }
 
                     if (aResultHandler != null)
                     {

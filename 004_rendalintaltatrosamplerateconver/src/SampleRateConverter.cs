@@ -134,6 +134,7 @@ namespace rendalin.taltatro.samplerateconverter
                     // output buffer. The input buffer is kept because the block size is unchanged.
                     Module1.SetInputSampleRate(m_ptImp, (uint)value);
                     Module1.DeleteArray(m_ptTmpOutput);
+                    m_ptTmpOutput = null;
                     // 一時領域確保
                     m_ptTmpOutput = (std.complex<double>*)
                     Module1.NewArray
@@ -169,6 +170,7 @@ namespace rendalin.taltatro.samplerateconverter
                 {
                     Module1.SetOutputSampleRate(m_ptImp, (uint)value);
                     Module1.DeleteArray(m_ptTmpOutput);
+                    m_ptTmpOutput = null;
                     // 一時領域確保
                     m_ptTmpOutput = (std.complex<double>*)
                     Module1.NewArray
@@ -207,6 +209,7 @@ namespace rendalin.taltatro.samplerateconverter
                     Module1.SetBlockSize(m_ptImp, (uint)value);
                     // 一時領域解放
                     Module1.DeleteArray(m_ptTmpInput);
+                    m_ptTmpInput = null;
                     // 一時領域確保
                     m_ptTmpInput = (std.complex<double>*)
                             Module1.NewArray
@@ -226,6 +229,7 @@ namespace rendalin.taltatro.samplerateconverter
                     }
                     // 一時領域解放
                     Module1.DeleteArray(m_ptTmpOutput);
+                    m_ptTmpOutput = null;
                     // 一時領域確保
                     m_ptTmpOutput = (std.complex<double>*)
                     Module1.NewArray
@@ -264,6 +268,7 @@ namespace rendalin.taltatro.samplerateconverter
                 Module1.SetInputOutputSampleRates(
                         m_ptImp, (uint)aInputSampleRate, (uint)aOutputSampleRate);
                 Module1.DeleteArray(m_ptTmpOutput);
+                m_ptTmpOutput = null;
                 // 一時領域確保
                 m_ptTmpOutput = (std.complex<double>*)
                 Module1.NewArray

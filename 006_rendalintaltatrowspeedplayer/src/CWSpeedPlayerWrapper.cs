@@ -82,40 +82,49 @@ namespace rendalin.taltatro.wspeedplayer
 
 		public unsafe void SetDemodBW(double aDemodBW)
 		{
-			// The field is read once, so the null check and the call use the same pointer.
+			// The field is read once under the lock, so the null check and the call use the same
+			// pointer, and a release on another thread cannot free it in between.
+			Monitor.Enter(this.m_tLocker);
 			CWSpeedPlayer* ptWSpeedPlayer = this.m_ptWSpeedPlayer;
 			if (ptWSpeedPlayer != null)
 			{
 				Module1.yu(ptWSpeedPlayer, aDemodBW);
 			}
+			Monitor.Exit(this.m_tLocker);
 		}
 
 		public unsafe void SetFreqOffset(double aFreqOffset)
 		{
+			Monitor.Enter(this.m_tLocker);
 			CWSpeedPlayer* ptWSpeedPlayer = this.m_ptWSpeedPlayer;
 			if (ptWSpeedPlayer != null)
 			{
 				Module1.yw(ptWSpeedPlayer, aFreqOffset);
 			}
+			Monitor.Exit(this.m_tLocker);
 		}
 
 		public unsafe void Pause()
 		{
+			Monitor.Enter(this.m_tLocker);
 			CWSpeedPlayer* ptWSpeedPlayer = this.m_ptWSpeedPlayer;
 			if (ptWSpeedPlayer != null)
 			{
 				Module1.yx(ptWSpeedPlayer);
 			}
+			Monitor.Exit(this.m_tLocker);
 
 		}
 
 		public unsafe void Unpause()
 		{
+			Monitor.Enter(this.m_tLocker);
 			CWSpeedPlayer* ptWSpeedPlayer = this.m_ptWSpeedPlayer;
 			if (ptWSpeedPlayer != null)
 			{
 				Module1.yy(ptWSpeedPlayer);
 			}
+			Monitor.Exit(this.m_tLocker);
 
 		}
 

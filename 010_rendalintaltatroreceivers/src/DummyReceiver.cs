@@ -114,6 +114,7 @@ namespace rendalin.taltatro.receivers
                 if (m_dFreqOffset != value)
                 {
                     m_dFreqOffset = value;
+                    _NotifyPropertyChanged("FreqOffset");
                 }
             }
         }

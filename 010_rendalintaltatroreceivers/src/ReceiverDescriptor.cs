@@ -68,7 +68,7 @@ namespace rendalin.taltatro.receivers
         }
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Id == null ? 0 : Id.GetHashCode();
         }
         /// <summary>
         /// Uses string ==, which is ordinal and case-sensitive. Two null Ids compare equal.

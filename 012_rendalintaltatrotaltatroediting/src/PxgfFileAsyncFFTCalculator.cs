@@ -174,6 +174,9 @@ namespace rendalin.taltatro.taltatroediting
                 m_nFFTInputIdx = 0;
 
                 m_boRun = true;
+                // Set before the task starts, so a run that ends at once is not left reported as
+                // running.
+                IsRunning = true;
 
                 m_tRunAsyncTask = Task.Factory
                     .StartNew<Boolean>(_Run)
@@ -198,8 +201,6 @@ namespace rendalin.taltatro.taltatroediting
                             if(lFinished != null)
                                 lFinished(this, !aPreceding.IsFaulted && aPreceding.Result);
                         });
-
-                IsRunning = true;
             }
         }
 
@@ -232,7 +233,7 @@ namespace rendalin.taltatro.taltatroediting
         {
             Boolean lHasFile = false;
 
-            EventWaitHandle lWaitHandle = new EventWaitHandle(false, EventResetMode.AutoReset);
+            using EventWaitHandle lWaitHandle = new EventWaitHandle(false, EventResetMode.AutoReset);
 
             libpxgfnet.PxgfChunk lChunk = m_tFileReader.Read();
 

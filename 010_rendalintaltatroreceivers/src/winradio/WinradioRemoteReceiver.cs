@@ -155,7 +155,7 @@ namespace rendalin.taltatro.receivers.winradio
             }
             set
             {
-                m_dFreqOffset = value;
+                _Update(ref m_dFreqOffset, value, "FreqOffset");
             }
         }
         /// <summary>
