@@ -98,8 +98,8 @@ namespace rendalin.taltatro.pxgfutils
 			{
 				if (IsFileOpen)
 				{
-					// An open empty file gives 0/0, which is NaN rather than 0.
-					return (double)FilePosition / (double)FileSize;
+					// An open empty file gives 0, not 0/0.
+					return 0 < FileSize ? (double)FilePosition / (double)FileSize : 0;
 				}
 				return 0;
 			}

@@ -98,7 +98,10 @@ namespace rendalin.taltatro.pxgfutils
 				m_tDevice.FilePosition = value;
 				// The reader's buffered state belongs to the old offset and must be dropped after
 				// seeking.
-				m_tReader.Reset();
+				if (null != m_tReader)
+				{
+					m_tReader.Reset();
+				}
 			}
 		}
 
@@ -123,7 +126,10 @@ namespace rendalin.taltatro.pxgfutils
 				ReadSecs = TotalSecs * value;
 
 				m_tDevice.FilePositionNorm = value;
-				m_tReader.Reset();
+				if (null != m_tReader)
+				{
+					m_tReader.Reset();
+				}
 			}
 		}
 

@@ -116,7 +116,7 @@ namespace rendalin.taltatro.pxgfutils
             m_tIdealSampleRateWatch.Restart();
 
             // Never signalled; WaitOne only serves as a 5 ms sleep.
-            EventWaitHandle lEventWaitHandle = new EventWaitHandle(false, EventResetMode.AutoReset);
+            using EventWaitHandle lEventWaitHandle = new EventWaitHandle(false, EventResetMode.AutoReset);
 
             ulong lRefSampleCount = 0;
             double lSampleRate = aInitialSampleRate;

@@ -107,7 +107,11 @@ namespace rendalin.taltatro.pxgfutils
 		public void Disconnect()
 		{
 			_StopConnectionWatch();
-			_Disconnect();
+			// Under the lock, so a send on another thread never sees the socket go away midway.
+			lock (m_tLocker)
+			{
+				_Disconnect();
+			}
 			if (AutoConnect)
 			{
 				_StartConnectionWatch();
@@ -199,7 +203,7 @@ namespace rendalin.taltatro.pxgfutils
 		private void _ConnectionWatch()
 		{
 			Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = CultureInfo.InvariantCulture;
-			EventWaitHandle tInterval = new EventWaitHandle(false, EventResetMode.AutoReset);
+			using EventWaitHandle tInterval = new EventWaitHandle(false, EventResetMode.AutoReset);
 			Stopwatch tPollingInterval = new Stopwatch();
 			tPollingInterval.Restart();
 			while (m_boWatchConnection)
@@ -233,6 +237,10 @@ namespace rendalin.taltatro.pxgfutils
 							tConnected = true;
 						}
 						catch (NullReferenceException)
+						{
+							tConnected = true;
+						}
+						catch (ObjectDisposedException)
 						{
 							tConnected = true;
 						}

@@ -117,17 +117,23 @@ namespace rendalin.taltatro.pxgfutils
 			var lWavFileReader = new WavFileReader ();
 			var lPxgfFileWriteDevice = new PxgfFileWriteDevice ();
 
-			lWavFileReader.OpenFile (aInputFile);
-			lPxgfFileWriteDevice.OpenFile (aOutputFile);
-
-			if (lWavFileReader.IsFileOpen && lPxgfFileWriteDevice.IsFileOpen)
+			try
 			{
-				var lPxgfWriter = new PxgfWriter (lPxgfFileWriteDevice);
-				_Convert (lWavFileReader, lPxgfWriter, aStartTimestamp, CancellationToken.None, aPxgfCarrierFrequencyMicroHz, aProgressHandler);
-			}
+				lWavFileReader.OpenFile (aInputFile);
+				lPxgfFileWriteDevice.OpenFile (aOutputFile);
 
-			lWavFileReader.CloseFile ();
-			lPxgfFileWriteDevice.CloseFile ();
+				if (lWavFileReader.IsFileOpen && lPxgfFileWriteDevice.IsFileOpen)
+				{
+					var lPxgfWriter = new PxgfWriter (lPxgfFileWriteDevice);
+					_Convert (lWavFileReader, lPxgfWriter, aStartTimestamp, CancellationToken.None, aPxgfCarrierFrequencyMicroHz, aProgressHandler);
+				}
+			}
+			finally
+			{
+				// Both files are closed also when the conversion throws.
+				lWavFileReader.CloseFile ();
+				lPxgfFileWriteDevice.CloseFile ();
+			}
 		}
 
 		//

@@ -37,74 +37,83 @@ namespace rendalin.taltatro.pxgfutils
 			m_tFileStream = new FileStream (aFile, FileMode.Open, FileAccess.Read);
 			m_tReader = new BinaryReader (m_tFileStream);
 
-			//Аля - заголовок https://ru.wikipedia.org/wiki/WAV
-			var lRiffString = m_tReader.ReadInt32 ();
-			// The RIFF size field excludes the 8 bytes of the id and the field itself. A file
-			// shorter than declared is rejected; a longer one is accepted.
-			var lFileSize   = m_tReader.ReadUInt32 () + 8u;
-
-			if (lFileSize > m_tFileStream.Length)
+			try
 			{
-				CloseFile ();
-				throw new InvalidDataException ("The wav file is not valid or its format is not supported");
-			}
+				//Аля - заголовок https://ru.wikipedia.org/wiki/WAV
+				var lRiffString = m_tReader.ReadInt32 ();
+				// The RIFF size field excludes the 8 bytes of the id and the field itself. A file
+				// shorter than declared is rejected; a longer one is accepted.
+				var lFileSize   = m_tReader.ReadUInt32 () + 8u;
 
-			var lWaveString = m_tReader.ReadInt32 ();
-			var lFmtString  = m_tReader.ReadInt32 ();
+				if (lFileSize > m_tFileStream.Length)
+				{
+					CloseFile ();
+					throw new InvalidDataException ("The wav file is not valid or its format is not supported");
+				}
 
-			var lFmtChankSize = m_tReader.ReadInt32 ();
-			var lFmt = m_tReader.ReadInt16 ();
+				var lWaveString = m_tReader.ReadInt32 ();
+				var lFmtString  = m_tReader.ReadInt32 ();
 
-			if (lFmt != PCM_FORMAT)
-			{
-				CloseFile ();
-				throw new NotSupportedException ("Only PCM wav files are supported");
-			}
+				var lFmtChankSize = m_tReader.ReadInt32 ();
+				var lFmt = m_tReader.ReadInt16 ();
 
-			ChannelCount = m_tReader.ReadUInt16 ();
-			SampleRate 	 = m_tReader.ReadUInt32 ();
-			ByteRate 	 = m_tReader.ReadUInt32 ();
-			SampleSetSize    = m_tReader.ReadUInt16 ();
+				if (lFmt != PCM_FORMAT)
+				{
+					CloseFile ();
+					throw new NotSupportedException ("Only PCM wav files are supported");
+				}
 
-			var lBps = m_tReader.ReadInt16 ();
+				ChannelCount = m_tReader.ReadUInt16 ();
+				SampleRate 	 = m_tReader.ReadUInt32 ();
+				ByteRate 	 = m_tReader.ReadUInt32 ();
+				SampleSetSize    = m_tReader.ReadUInt16 ();
 
-			// Block align must equal bytes per sample times channels; for example, 24-bit stereo
-			// gives 3 * 2 = 6.
-			if (lBps/8* ChannelCount != SampleSetSize)
-			{
-				CloseFile ();
-				throw new InvalidDataException ("The wav file is not valid or its format is not supported");
-			}
+				var lBps = m_tReader.ReadInt16 ();
 
-			// Byte rate must match as well; for example, 16-bit stereo at 48000 Hz gives 192000.
-			if (lBps/8 * ChannelCount * SampleRate != ByteRate)
-			{
-				CloseFile ();
-				throw new InvalidDataException ("The wav file is not valid or its format is not supported");
-			}
+				// Block align must equal bytes per sample times channels; for example, 24-bit stereo
+				// gives 3 * 2 = 6.
+				if (lBps/8* ChannelCount != SampleSetSize)
+				{
+					CloseFile ();
+					throw new InvalidDataException ("The wav file is not valid or its format is not supported");
+				}
 
-			// Only bit depths defined in EWavFileBitsPerSample pass.
-			var lBitsPerSampleVariants = Enum.GetValues (typeof(EWavFileBitsPerSample)).Cast<EWavFileBitsPerSample>();
-			if (!lBitsPerSampleVariants.Any ((EWavFileBitsPerSample aValue) => { return lBps == (ushort)aValue; }))
-			{
-				CloseFile ();
-				throw new NotSupportedException ("Only 8,16,24,32 bits per sample wav files are supported");
-			}
+				// Byte rate must match as well; for example, 16-bit stereo at 48000 Hz gives 192000.
+				if (lBps/8 * ChannelCount * SampleRate != ByteRate)
+				{
+					CloseFile ();
+					throw new InvalidDataException ("The wav file is not valid or its format is not supported");
+				}
 
-			BitsPerSample = (EWavFileBitsPerSample)(ushort)lBps;
+				// Only bit depths defined in EWavFileBitsPerSample pass.
+				var lBitsPerSampleVariants = Enum.GetValues (typeof(EWavFileBitsPerSample)).Cast<EWavFileBitsPerSample>();
+				if (!lBitsPerSampleVariants.Any ((EWavFileBitsPerSample aValue) => { return lBps == (ushort)aValue; }))
+				{
+					CloseFile ();
+					throw new NotSupportedException ("Only 8,16,24,32 bits per sample wav files are supported");
+				}
 
-			// An fmt chunk longer than the 16 bytes already read is skipped to its end.
-			var lBytesForCompleteHeader = lFmtChankSize - 16;
+				BitsPerSample = (EWavFileBitsPerSample)(ushort)lBps;
 
-			if (lBytesForCompleteHeader > 0) {
-				m_tReader.ReadBytes (lBytesForCompleteHeader);
-			}
+				// An fmt chunk longer than the 16 bytes already read is skipped to its end.
+				var lBytesForCompleteHeader = lFmtChankSize - 16;
+
+				if (lBytesForCompleteHeader > 0) {
+					m_tReader.ReadBytes (lBytesForCompleteHeader);
+				}
 		
-			//Начало DATA чанка
-			m_tReader.ReadInt32 (); 
-			// The data chunk id and size are read and not used. DataSize is instead everything
-			// from here to the end of the file, which HeaderSize relies on.
-			m_tReader.ReadUInt32 ();
+				//Начало DATA чанка
+				m_tReader.ReadInt32 (); 
+				// The data chunk id and size are read and not used. DataSize is instead everything
+				// from here to the end of the file, which HeaderSize relies on.
+				m_tReader.ReadUInt32 ();
+			}
+			catch (EndOfStreamException)
+			{
+				// A file that ends inside the header is closed before the error goes on.
+				CloseFile ();
+				throw;
+			}
 
 			DataSize = m_tFileStream.Length - m_tFileStream.Position;
 

@@ -192,12 +192,11 @@ namespace rendalin.taltatro.pxgfutils
       }
 
       /// <summary>
-      /// Measured from the current position, so it equals bytes written past the header only while
-      /// the stream sits at the end.
+      /// The bytes before the data, as in WavFileReader.
       /// </summary>
       public Int64 HeaderSize
       {
-         get { return FilePosition - m_lDataStartPosition; }
+         get { return IsFileOpen ? m_lDataStartPosition : 0; }
       }
 
       public Int64 DataPosition
