@@ -13,7 +13,7 @@ using Xunit;
 namespace rendalin.taltatro.tests
 {
     /// <summary>
-    /// The non-visual parts of the program (012) on a recording converted by the program's own
+    /// The non-visual parts of the program (taltatroediting) on a recording converted by the program's own
     /// converter: an IQ tone 24 kHz above the carrier, 384 kHz, 0.6 s.
     /// </summary>
     public class TaltatroEditingTests : IDisposable
