@@ -24,7 +24,7 @@ namespace rendalin.taltatro.digitalagc
             CDigitalAGC* lptImp = m_ptImp;
             if (lptImp != null)
             {
-                AgcNative.delete((void*)lptImp);
+                AgcNative.delete(lptImp);
                 m_ptImp = null;
             }
 

@@ -26,7 +26,7 @@ namespace rendalin.taltatro.digitalagc
             }
             catch
             {
-                AgcNative.delete((void*)memory);
+                AgcNative.delete(memory);
                 throw;
             }
             m_ptImp = instance;

@@ -39,7 +39,7 @@ namespace rendalin.taltatro.filter
 		/// <summary>
 		/// Destroys the filter: frees its taps.
 		/// </summary>
-		internal static void fg(CFilter* aptThis)
+		internal static void Destruct(CFilter* aptThis)
 		{
 			NativeMemory.Free(aptThis->m_pdTaps);
 			aptThis->m_pdTaps = null;

@@ -26,7 +26,7 @@ namespace rendalin.taltatro.filter
 
 				if (pw != null) // destroy own copy
 				{
-					Module1.fg(pw);
+					Module1.Destruct(pw);
 					Module1.delete(pw);
 					m_ptImp = null; // mark this object discriptor invalid
 				}
@@ -49,7 +49,7 @@ namespace rendalin.taltatro.filter
 
 				if (pw != null) // destroy own copy
 				{
-					Module1.fg(pw);
+					Module1.Destruct(pw);
 					Module1.delete(pw);
 					m_ptImp = null; // mark this object discriptor invalid
 				}
@@ -60,9 +60,9 @@ namespace rendalin.taltatro.filter
 
 #if REMOVE_UNSAFE
 		[HandleProcessCorruptedStateExceptions]
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool __disposing)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (__disposing){
+			if (disposing){
 				this._safe_clean();
 
 				return;

@@ -45,15 +45,15 @@ namespace rendalin.taltatro.samplerateconverter
         /// <summary>
         /// Releases the native converter and both buffers (Dispose(true)).
         /// </summary>
-        private void dispose()
+        private void ReleaseManaged()
         {
-            undispose();
+            ReleaseUnmanaged();
         }
 
         /// <summary>
         /// Releases the native converter and both buffers once; later calls do nothing.
         /// </summary>
-        private unsafe void undispose()
+        private unsafe void ReleaseUnmanaged()
         {
             lock (m_tLocker)
             {

@@ -312,11 +312,11 @@ namespace rendalin.taltatro.samplerateconverter
         {
             if (disposing)
             {
-                dispose();
+                ReleaseManaged();
             }
             else
             {
-                undispose();
+                ReleaseUnmanaged();
             }
         }
 

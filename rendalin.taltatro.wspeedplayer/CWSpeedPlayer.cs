@@ -40,7 +40,7 @@ namespace rendalin.taltatro.wspeedplayer
 		/// <summary>
 		/// Constructs the player in the block at aptThis: zero bandwidth and offset, not paused.
 		/// </summary>
-		internal static CWSpeedPlayer* yr(CWSpeedPlayer* aptThis)
+		internal static CWSpeedPlayer* Construct(CWSpeedPlayer* aptThis)
 		{
 			*aptThis = default(CWSpeedPlayer);
 			return aptThis;
@@ -49,14 +49,14 @@ namespace rendalin.taltatro.wspeedplayer
 		/// <summary>
 		/// Destroys the player; the stand-in holds nothing to release.
 		/// </summary>
-		internal static void ys(CWSpeedPlayer* aptThis)
+		internal static void Destruct(CWSpeedPlayer* aptThis)
 		{
 		}
 
 		/// <summary>
 		/// Sets the demodulator bandwidth.
 		/// </summary>
-		internal static void yu(CWSpeedPlayer* aptThis, double aDemodBW)
+		internal static void SetDemodBW(CWSpeedPlayer* aptThis, double aDemodBW)
 		{
 			aptThis->m_dDemodBW = aDemodBW;
 		}
@@ -64,7 +64,7 @@ namespace rendalin.taltatro.wspeedplayer
 		/// <summary>
 		/// Sets the frequency offset.
 		/// </summary>
-		internal static void yw(CWSpeedPlayer* aptThis, double aFreqOffset)
+		internal static void SetFreqOffset(CWSpeedPlayer* aptThis, double aFreqOffset)
 		{
 			aptThis->m_dFreqOffset = aFreqOffset;
 		}
@@ -72,7 +72,7 @@ namespace rendalin.taltatro.wspeedplayer
 		/// <summary>
 		/// Pauses playing.
 		/// </summary>
-		internal static void yx(CWSpeedPlayer* aptThis)
+		internal static void Pause(CWSpeedPlayer* aptThis)
 		{
 			aptThis->m_bPaused = true;
 		}
@@ -80,7 +80,7 @@ namespace rendalin.taltatro.wspeedplayer
 		/// <summary>
 		/// Resumes playing.
 		/// </summary>
-		internal static void yy(CWSpeedPlayer* aptThis)
+		internal static void Unpause(CWSpeedPlayer* aptThis)
 		{
 			aptThis->m_bPaused = false;
 		}

@@ -15,46 +15,43 @@ namespace rendalin.taltatro.wspeedplayer
 			this.m_tLocker = new object();
 			// If this 48-byte allocation returns null, the field stays null and every public
 			// method does nothing.
-			CWSpeedPlayer* @new = (CWSpeedPlayer*)Module1.@new(48u);
-			bool flag = false;
-			CWSpeedPlayer* ptr2;
+			CWSpeedPlayer* lptMemory = (CWSpeedPlayer*)Module1.@new(48u);
+			bool lbConstructed = false;
+			CWSpeedPlayer* lptImp;
 			try
 			{
-				if (@new != null)
+				if (lptMemory != null)
 				{
-					CWSpeedPlayer* ptr = Module1.yr(@new);
-					flag = true;
-					ptr2 = ptr;
+					lptImp = Module1.Construct(lptMemory);
+					lbConstructed = true;
 				}
 				else
 				{
-					ptr2 = null;
-					flag = true;
+					lptImp = null;
+					lbConstructed = true;
 				}
 			}
 			finally
 			{
-				// flag stays false only if the call on the new block throws; the block is then
-				// freed here so it does not leak, and the exception still propagates.
-				if (!flag)
+				// lbConstructed stays false only if the call on the new block throws; the block is
+				// then freed here so it does not leak, and the exception still propagates.
+				if (!lbConstructed)
 				{
-					Module1.delete((void*)@new);
+					Module1.delete(lptMemory);
 				}
 			}
-			this.m_ptWSpeedPlayer = ptr2;
+			this.m_ptWSpeedPlayer = lptImp;
 		}
 
 		private unsafe void ReleasePlayer()
 		{
 			Monitor.Enter(this.m_tLocker);
 
-			CWSpeedPlayer* ptWSpeedPlayerLoc1;
 			CWSpeedPlayer* ptWSpeedPlayer = this.m_ptWSpeedPlayer;
 			if (ptWSpeedPlayer != null)
 			{
-				ptWSpeedPlayerLoc1 = ptWSpeedPlayer;
-				Module1.ys(ptWSpeedPlayerLoc1);
-				Module1.delete((void*)ptWSpeedPlayerLoc1);
+				Module1.Destruct(ptWSpeedPlayer);
+				Module1.delete(ptWSpeedPlayer);
 				// Nulling the field under the lock makes a second release do nothing, and makes
 				// the public methods below skip the native calls.
 				this.m_ptWSpeedPlayer = null;
@@ -67,13 +64,11 @@ namespace rendalin.taltatro.wspeedplayer
 		{
 			Monitor.Enter(this.m_tLocker);
 
-			CWSpeedPlayer* ptWSpeedPlayerLoc1;
 			CWSpeedPlayer* ptWSpeedPlayer = this.m_ptWSpeedPlayer;
 			if (ptWSpeedPlayer != null)
 			{
-				ptWSpeedPlayerLoc1 = ptWSpeedPlayer;
-				Module1.ys(ptWSpeedPlayerLoc1);
-				Module1.delete((void*)ptWSpeedPlayerLoc1);
+				Module1.Destruct(ptWSpeedPlayer);
+				Module1.delete(ptWSpeedPlayer);
 				this.m_ptWSpeedPlayer = null;
 			}
 
@@ -88,7 +83,7 @@ namespace rendalin.taltatro.wspeedplayer
 			CWSpeedPlayer* ptWSpeedPlayer = this.m_ptWSpeedPlayer;
 			if (ptWSpeedPlayer != null)
 			{
-				Module1.yu(ptWSpeedPlayer, aDemodBW);
+				Module1.SetDemodBW(ptWSpeedPlayer, aDemodBW);
 			}
 			Monitor.Exit(this.m_tLocker);
 		}
@@ -99,7 +94,7 @@ namespace rendalin.taltatro.wspeedplayer
 			CWSpeedPlayer* ptWSpeedPlayer = this.m_ptWSpeedPlayer;
 			if (ptWSpeedPlayer != null)
 			{
-				Module1.yw(ptWSpeedPlayer, aFreqOffset);
+				Module1.SetFreqOffset(ptWSpeedPlayer, aFreqOffset);
 			}
 			Monitor.Exit(this.m_tLocker);
 		}
@@ -110,7 +105,7 @@ namespace rendalin.taltatro.wspeedplayer
 			CWSpeedPlayer* ptWSpeedPlayer = this.m_ptWSpeedPlayer;
 			if (ptWSpeedPlayer != null)
 			{
-				Module1.yx(ptWSpeedPlayer);
+				Module1.Pause(ptWSpeedPlayer);
 			}
 			Monitor.Exit(this.m_tLocker);
 
@@ -122,17 +117,17 @@ namespace rendalin.taltatro.wspeedplayer
 			CWSpeedPlayer* ptWSpeedPlayer = this.m_ptWSpeedPlayer;
 			if (ptWSpeedPlayer != null)
 			{
-				Module1.yy(ptWSpeedPlayer);
+				Module1.Unpause(ptWSpeedPlayer);
 			}
 			Monitor.Exit(this.m_tLocker);
 
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
 			// Dispose() passes true; false is the finalization path.
-			if (A_0)
+			if (disposing)
 			{
 				this.ReleasePlayer();
 			}
