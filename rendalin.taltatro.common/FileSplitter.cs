@@ -190,7 +190,7 @@ namespace rendalin.taltatro.common
                             {
                                 if (l_BufferOffset > 0)
                                 {
-                                    dest.Write(l_TmpBuffer, 0, (int)l_BufferOffset);
+                                    dest.Write(l_TmpBuffer, 0, l_BufferOffset);
                                 }
                                 if (l_ReadLength == 0)
                                 {

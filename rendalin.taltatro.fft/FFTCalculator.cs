@@ -36,7 +36,7 @@ namespace rendalin.taltatro.fft
                         // bytes.
                         if (value > 268435455)
                         {
-                            stSize = 4294967295;
+                            stSize = uint.MaxValue;
                         } else {
                             stSize = value * 16;
                         }
@@ -111,7 +111,7 @@ namespace rendalin.taltatro.fft
                             _FftMake* t = this.m_tWnd;
                             // A zero window handle means no native window exists to destroy.
                             if (t->m_pWnd != 0)
-                                WpsWindowDestroy((uint)t->m_pWnd);
+                                WpsWindowDestroy(t->m_pWnd);
                             t->m_pWnd = 0;
                             t->m_unSize = 0;
                             delete(t);
@@ -145,7 +145,7 @@ namespace rendalin.taltatro.fft
                     {
                         _FftMake* t = this.m_tWnd;
                         if (t->m_pWnd != 0)
-                            WpsWindowDestroy((uint)t->m_pWnd);
+                            WpsWindowDestroy(t->m_pWnd);
                         t->m_pWnd = 0;
                         t->m_unSize = 0;
                         delete(t);

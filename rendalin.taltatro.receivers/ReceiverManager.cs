@@ -24,14 +24,14 @@ namespace rendalin.taltatro.receivers
             // Probes run in parallel, so the shared list is locked for both the duplicate check
             // and the add; a receiver seen on several ports is listed once, by Id. Serial numbers
             // containing "Remote" are skipped.
-            System.Threading.Tasks.Parallel.ForEach(lPorts, (aPort => { XRSAPI_v100.RADIODEVCAPS lDevCaps; if (ObrozaXRSPluginClient.IsServerAvailable(aHost, aPort, out lDevCaps, aTimeout) == true && lDevCaps.szSerialNum.Contains("Remote") == false) { WinradioRemoteReceiver lReceiver = new WinradioRemoteReceiver(lDevCaps); lReceiver.Server = aHost; lReceiver.ServerPort = aPort; lock (lResult) { if (lResult.Any(aReceiver => aReceiver.Id == lReceiver.Id) == false) { lResult.Add(lReceiver); } } } }));
+            Parallel.ForEach(lPorts, (aPort => { XRSAPI_v100.RADIODEVCAPS lDevCaps; if (ObrozaXRSPluginClient.IsServerAvailable(aHost, aPort, out lDevCaps, aTimeout) == true && lDevCaps.szSerialNum.Contains("Remote") == false) { WinradioRemoteReceiver lReceiver = new WinradioRemoteReceiver(lDevCaps); lReceiver.Server = aHost; lReceiver.ServerPort = aPort; lock (lResult) { if (lResult.Any(aReceiver => aReceiver.Id == lReceiver.Id) == false) { lResult.Add(lReceiver); } } } }));
             
             lPorts = new ushort[5];
             for (int i = 0; i < lPorts.Length; i++) { lPorts[i] = (ushort)(27005 + i); }
             lPorts = lPorts.Where(val => val != aServerPort).ToArray();
             // A null or "0" serial number is taken as no device present. The Id check also covers
             // receivers already found in the first scan.
-            System.Threading.Tasks.Parallel.ForEach(lPorts, (aPort => { RADIODEVCAPS lDevCaps; if (ObrozaWPCIeClient.IsServerAvailable(aHost, aPort, out lDevCaps, aTimeout) == true && lDevCaps.szSerialNum != "0" && lDevCaps.szSerialNum != null) { ObrozaWPCIeRemoteReceiver lReceiver = new ObrozaWPCIeRemoteReceiver(lDevCaps); lReceiver.Server = aHost; lReceiver.ServerPort = aPort; lock (lResult) { if (lResult.Any(aReceiver => aReceiver.Id == lReceiver.Id) == false) { lResult.Add(lReceiver); } } } }));
+            Parallel.ForEach(lPorts, (aPort => { RADIODEVCAPS lDevCaps; if (ObrozaWPCIeClient.IsServerAvailable(aHost, aPort, out lDevCaps, aTimeout) == true && lDevCaps.szSerialNum != "0" && lDevCaps.szSerialNum != null) { ObrozaWPCIeRemoteReceiver lReceiver = new ObrozaWPCIeRemoteReceiver(lDevCaps); lReceiver.Server = aHost; lReceiver.ServerPort = aPort; lock (lResult) { if (lResult.Any(aReceiver => aReceiver.Id == lReceiver.Id) == false) { lResult.Add(lReceiver); } } } }));
 
             // Returns only after both parallel scans are done, so each scan can take up to its
             // timeout.

@@ -53,7 +53,7 @@ namespace rendalin.taltatro.tests
         }
 
         [Fact]
-        public void U1_BuildersMakeChunksThatGiveTheirSamplesInEachPrecision()
+        public void BuildersMakeChunksThatGiveTheirSamplesInEachPrecision()
         {
             var lIn = Enumerable.Range(1, 7).Select(i => new TComplex { I = i / 10.0, Q = -i / 10.0 }).ToArray();
             var lChunks = new List<PxgfChunk>();
@@ -98,7 +98,7 @@ namespace rendalin.taltatro.tests
         }
 
         [Fact]
-        public void U2_FileReaderReadsMetadataAndSecondsAndSeeks()
+        public void FileReaderReadsMetadataAndSecondsAndSeeks()
         {
             string lFile = Path.Combine(m_strDir, "u2.pxgf");
             var lDevice = new PxgfFileWriteDevice();
@@ -134,7 +134,7 @@ namespace rendalin.taltatro.tests
         }
 
         [Fact]
-        public void U3_FileWriterWritesChunksAndKeepsMetadata()
+        public void FileWriterWritesChunksAndKeepsMetadata()
         {
             string lFile = Path.Combine(m_strDir, "u3.pxgf");
             var lWriter = new PxgfFileWriter();
@@ -169,7 +169,7 @@ namespace rendalin.taltatro.tests
         }
 
         [Fact]
-        public void U4_WavWrittenIsReadBack()
+        public void WavWrittenIsReadBack()
         {
             var lReader = new WavFileReader();
             lReader.OpenFile(_Wav("u4.wav", 2, 8000, 4000));
@@ -189,7 +189,7 @@ namespace rendalin.taltatro.tests
         [InlineData(7, 0x7F, typeof(InvalidDataException))]    // RIFF size beyond the file
         [InlineData(20, 3, typeof(NotSupportedException))]      // not PCM
         [InlineData(32, 3, typeof(InvalidDataException))]       // block align wrong
-        public void U4_BadWavIsRefused(int aOffset, byte aValue, Type aException)
+        public void BadWavIsRefused(int aOffset, byte aValue, Type aException)
         {
             string lFile = _Wav("bad.wav", 2, 8000, 10);
             var lBytes = File.ReadAllBytes(lFile);
@@ -201,7 +201,7 @@ namespace rendalin.taltatro.tests
         }
 
         [Fact]
-        public void U5_WavReadAsChunksWithHeadersEachSecond()
+        public void WavReadAsChunksWithHeadersEachSecond()
         {
             var lReader = new WavFilePxgfReader();
             lReader.OpenFile(_Wav("u5.wav", 2, 8000, 20001));
@@ -220,7 +220,7 @@ namespace rendalin.taltatro.tests
         [Theory]
         [InlineData(2, 48000, false)]   // resampled to 384 kHz
         [InlineData(1, 384000, true)]   // written directly
-        public void U6_WavConvertedToPxgf(byte aChannels, uint aRate, bool aStart)
+        public void WavConvertedToPxgf(byte aChannels, uint aRate, bool aStart)
         {
             string lWav = _Wav("u6.wav", aChannels, aRate, (int)aRate / 2);
             string lPxgf = Path.Combine(m_strDir, "u6.pxgf");
@@ -247,7 +247,7 @@ namespace rendalin.taltatro.tests
         }
 
         [Fact]
-        public void U6_EightBitWavIsCentred()
+        public void EightBitWavIsCentred()
         {
             // 48 kHz 8-bit I/Q: a 3000 Hz tone of amplitude 100 around 128, resampled by the converter
             string lWav = Path.Combine(m_strDir, "u6b.wav");
@@ -292,7 +292,7 @@ namespace rendalin.taltatro.tests
         }
 
         [Fact]
-        public void U6_StopCancelsConversion()
+        public void StopCancelsConversion()
         {
             string lWav = _Wav("u6s.wav", 2, 48000, 48000);
             string lPxgf = Path.Combine(m_strDir, "u6s.pxgf");

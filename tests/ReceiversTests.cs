@@ -14,7 +14,7 @@ namespace rendalin.taltatro.tests
 {
     public class ReceiversTests
     {
-        // RC3: receivers served on 27000..27009 are found once each (a "Remote" serial is skipped)
+        // Receivers served on 27000..27009 are found once each (a "Remote" serial is skipped)
         // and one is controlled, each setting confirmed by the server's notification.
         [Fact]
         public void GetAvailableReceivers_FindsServedReceivers_AndControlsOne()
@@ -62,7 +62,7 @@ namespace rendalin.taltatro.tests
             }
         }
 
-        // RC1: DummyReceiver control; ApplySettings keeps every value inside its limits.
+        // DummyReceiver control; ApplySettings keeps every value inside its limits.
         [Fact]
         public void DummyReceiver_ApplySettings_KeepsValuesInsideLimits()
         {
@@ -80,7 +80,7 @@ namespace rendalin.taltatro.tests
             Assert.False(((IReceiver)null).IsDummy());
         }
 
-        // RC2: a descriptor goes to XML and back; a missing attribute fails the parse.
+        // A descriptor goes to XML and back; a missing attribute fails the parse.
         [Fact]
         public void ReceiverDescriptor_ToXmlStr_TryParse_RoundTrips()
         {
@@ -106,7 +106,7 @@ namespace rendalin.taltatro.tests
             Assert.Null(lParsed.Id);
         }
 
-        // RC4: mode and AGC conversions both ways, command and notification texts.
+        // Mode and AGC conversions both ways, command and notification texts.
         [Fact]
         public void XRSAPI_Conversions_AndTexts()
         {
@@ -132,13 +132,13 @@ namespace rendalin.taltatro.tests
             byte[] lLevel = BitConverter.GetBytes(-60);
             Assert.Equal("PMR_FREQUENCY: 145500000 Hz", XRSAPI_v100.CommandInfoToString(XRSAPI_v100.PMR_FREQUENCY, 145500000, null));
             Assert.Equal("PMR_FREQUENCY: 2500000000 Hz", XRSAPI_v100.CommandInfoToString(XRSAPI_v100.PMR_FREQUENCY, XRSAPI_v100.PLUGIN_CB_FAIL | 250000000, null));
-            Assert.Equal("PMR_MODE: AMS", XRSAPI_v100.CommandInfoToString(XRSAPI_v100.PMR_MODE, (uint)XRSAPI_v100.RADIOMODE_SAM, null));
-            Assert.Equal("PMR_AGC: VerySlow", XRSAPI_v100.CommandInfoToString(XRSAPI_v100.PMR_AGC, (uint)XRSAPI_v100.RXAGC_VSLOW, null));
+            Assert.Equal("PMR_MODE: AMS", XRSAPI_v100.CommandInfoToString(XRSAPI_v100.PMR_MODE, XRSAPI_v100.RADIOMODE_SAM, null));
+            Assert.Equal("PMR_AGC: VerySlow", XRSAPI_v100.CommandInfoToString(XRSAPI_v100.PMR_AGC, XRSAPI_v100.RXAGC_VSLOW, null));
             Assert.Equal("PMR_SQUELCH: -60 dB", XRSAPI_v100.CommandInfoToString(XRSAPI_v100.PMR_SQUELCH, 0, lLevel));
             Assert.Equal(String.Empty, XRSAPI_v100.CommandInfoToString(XRSAPI_v100.PMR_RFINPUT, 1, null));
             Assert.Equal("PNR_BANDWIDTH: 2400 Hz", XRSAPI_v100.NotifyInfoToString(XRSAPI_v100.PNR_BANDWIDTH, 2400, null));
-            Assert.Equal("PNR_SQUELCH: -60 dB", XRSAPI_v100.NotifyInfoToString(XRSAPI_v100.PNR_SQUELCH, (uint)XRSAPI_v100.RXSQUELCH_SLEVEL, lLevel));
-            Assert.Equal(String.Empty, XRSAPI_v100.NotifyInfoToString(XRSAPI_v100.PNR_SQUELCH, (uint)XRSAPI_v100.RXSQUELCH_NOISE, null));
+            Assert.Equal("PNR_SQUELCH: -60 dB", XRSAPI_v100.NotifyInfoToString(XRSAPI_v100.PNR_SQUELCH, XRSAPI_v100.RXSQUELCH_SLEVEL, lLevel));
+            Assert.Equal(String.Empty, XRSAPI_v100.NotifyInfoToString(XRSAPI_v100.PNR_SQUELCH, XRSAPI_v100.RXSQUELCH_NOISE, null));
             Assert.Equal("PNR_SQUELCHED: ON", XRSAPI_v100.NotifyInfoToString(XRSAPI_v100.PNR_SQUELCHED, 1, null));
         }
     }

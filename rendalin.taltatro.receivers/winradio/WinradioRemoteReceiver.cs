@@ -280,7 +280,7 @@ namespace rendalin.taltatro.receivers.winradio
             {
                 if (IsStarted == true)
                 {
-                    m_Client.SendCommand(XRSAPI_v100.PMR_SQUELCH, (uint)XRSAPI_v100.RXSQUELCH_SLEVEL, BitConverter.GetBytes((int)Math.Round(value)));
+                    m_Client.SendCommand(XRSAPI_v100.PMR_SQUELCH, XRSAPI_v100.RXSQUELCH_SLEVEL, BitConverter.GetBytes((int)Math.Round(value)));
                 }
                 else
                 {

@@ -10,7 +10,7 @@ namespace rendalin.taltatro.receivers
         {
             // A null receiver yields false rather than throwing, so callers may pass an unset
             // reference.
-            return (!(object.ReferenceEquals(aReceiver, null) == true)) && (aReceiver is DummyReceiver);
+            return !object.ReferenceEquals(aReceiver, null) && (aReceiver is DummyReceiver);
         }
     }
 }
