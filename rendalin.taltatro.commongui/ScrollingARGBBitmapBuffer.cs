@@ -52,7 +52,7 @@ namespace rendalin.taltatro.commongui
 			}
 			// Room for 2*H rows. For example, H=3 gives 6 rows, so the window can slide forward
 			// H rows before it must jump back.
-			int nAllocSize = 2 * this.PixelWidth * this.PixelHeight * 4;
+			int nAllocSize = 2 * this.Stride * this.PixelHeight;
 			this.m_tBufferStart = Marshal.AllocHGlobal(nAllocSize);
 			this.m_tBufferEnd = IntPtr.Add(this.m_tBufferStart, nAllocSize);
 			this.m_tBmpStart = this.m_tBmpEnd = this.m_tBmpWrite = this.m_tBufferStart;

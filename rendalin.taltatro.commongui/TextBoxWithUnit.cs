@@ -19,7 +19,7 @@ namespace rendalin.taltatro.commongui
         {
             // Created here but only added to the adorner layer once the box is loaded, because no
             // layer exists before that.
-            m_Decorator = new UnitTextBoxAdorner(this);
+            m_Adorner = new UnitTextBoxAdorner(this);
         }
 
 
@@ -48,7 +48,7 @@ namespace rendalin.taltatro.commongui
         /// </summary>
         void _OnUnitTextChanged(DependencyPropertyChangedEventArgs e)
         {
-            m_Decorator.InvalidateVisual();
+            m_Adorner.InvalidateVisual();
         }
 
         #endregion
@@ -57,34 +57,34 @@ namespace rendalin.taltatro.commongui
 
         public HorizontalAlignment UnitTextHorizontalAlignment
         {
-            get { return (HorizontalAlignment)GetValue(UnitHorizontalAlignmentProperty); }
+            get { return (HorizontalAlignment)GetValue(UnitTextHorizontalAlignmentProperty); }
 
-            set { SetValue(UnitHorizontalAlignmentProperty, value); }
+            set { SetValue(UnitTextHorizontalAlignmentProperty, value); }
         }
 
-        public static readonly DependencyProperty UnitHorizontalAlignmentProperty =
+        public static readonly DependencyProperty UnitTextHorizontalAlignmentProperty =
             DependencyProperty.Register(
                     "UnitTextHorizontalAlignment", typeof(HorizontalAlignment), typeof(TextBoxWithUnit),
                     new PropertyMetadata(
                         HorizontalAlignment.Right,
-                        new PropertyChangedCallback(_OnUnitHorizontalAlignmentChanged)));
+                        new PropertyChangedCallback(_OnUnitTextHorizontalAlignmentChanged)));
 
-        static void _OnUnitHorizontalAlignmentChanged(object sender, DependencyPropertyChangedEventArgs e)
+        static void _OnUnitTextHorizontalAlignmentChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            ((TextBoxWithUnit)sender)._OnUnitHorizontalAlignmentChanged(e);
+            ((TextBoxWithUnit)sender)._OnUnitTextHorizontalAlignmentChanged(e);
         }
 
         /// <summary>
         /// Redraw so the label moves to the new alignment.
         /// </summary>
-        void _OnUnitHorizontalAlignmentChanged(DependencyPropertyChangedEventArgs e)
+        void _OnUnitTextHorizontalAlignmentChanged(DependencyPropertyChangedEventArgs e)
         {
-            m_Decorator.InvalidateVisual();
+            m_Adorner.InvalidateVisual();
         }
 
         #endregion
 
-        private UnitTextBoxAdorner m_Decorator;
+        private UnitTextBoxAdorner m_Adorner;
 
 
         /// <summary>

@@ -36,7 +36,7 @@ namespace rendalin.taltatro.commongui
                                                                                 typeof(double),
                                                                                 typeof(Wav2PxgfWnd),
                                                                                 new PropertyMetadata(
-                                                                                       (double)0.0,
+                                                                                       0.0,
                                                                                        new PropertyChangedCallback(_OnCarrierFrequencyChanged),
                                                                                        new CoerceValueCallback(_CoerceCarrierFrequency)));
 
@@ -54,7 +54,7 @@ namespace rendalin.taltatro.commongui
         /// The upper bound comes from the converter, so the check in Start cannot accept a rate the
         /// converter rejects.
         /// </summary>
-        public static readonly int MAX_WAV_SAMPLERATE_HZ = (int)Wav2PxgfConverter.MAX_PXGF_SAMPLERATE_HZ;
+        public static readonly int MAX_WAV_SAMPLERATE_HZ = Wav2PxgfConverter.MAX_PXGF_SAMPLERATE_HZ;
 
         public Wav2PxgfConverter m_tWav2PxgfConverter;
         private Wav2PxgfConverterGUIStatus m_tStatus;
@@ -204,7 +204,7 @@ namespace rendalin.taltatro.commongui
         /// <summary>
         /// Progress arrives as a fraction from 0 to 1 and is shown as a percentage.
         /// </summary>
-        void _On_ConvertProgress(double aProgress)
+        void _OnConvertProgress(double aProgress)
         {
             if (this.CheckAccess())
             {
@@ -215,7 +215,7 @@ namespace rendalin.taltatro.commongui
                     m_tProgressBar.Value = percent;
             }
             else
-                Dispatcher.BeginInvoke((Action<double>)delegate(double _e) { _On_ConvertProgress(_e); }, aProgress);
+                Dispatcher.BeginInvoke((Action<double>)delegate(double _e) { _OnConvertProgress(_e); }, aProgress);
         }
 
         private void m_tSelectInputFileBtn_Click(object sender, RoutedEventArgs e)
@@ -327,7 +327,7 @@ namespace rendalin.taltatro.commongui
             // The first continuation runs only on a fault. The second is chained to the first and
             // runs in every case, because a skipped continuation counts as cancelled, so the state
             // always returns to ReadyToStart.
-            m_tWav2PxgfConverter.Start(m_tInputFileTextBox.Text, m_tOutputFileTextBox.Text, Timestamp.ToUniversalTime(), aCarrierFrequencyMicroHz, delegate(double aProgress) { _On_ConvertProgress(aProgress); }).ContinueWith(delegate(Task aPreceding) { _OnWav2PxgfConverterFaulted(aPreceding.Exception.InnerException); },
+            m_tWav2PxgfConverter.Start(m_tInputFileTextBox.Text, m_tOutputFileTextBox.Text, Timestamp.ToUniversalTime(), aCarrierFrequencyMicroHz, delegate(double aProgress) { _OnConvertProgress(aProgress); }).ContinueWith(delegate(Task aPreceding) { _OnWav2PxgfConverterFaulted(aPreceding.Exception.InnerException); },
                                                       CancellationToken.None,                 // no CancellationToken used for this method
                                                       TaskContinuationOptions.OnlyOnFaulted,  // Launch a task for this continuation only if "Start" is faulted (threw an uncaught exception)
                                                       aUISchedulerUIThread                    // GUI synchronizer
@@ -482,7 +482,7 @@ namespace rendalin.taltatro.commongui
                     // Any box other than the input box is treated as the output box and accepts
                     // .pxgf.
                     string anExtension = (sender == m_tInputFileTextBox) ? ".wav" : ".pxgf";
-                    if ((aFileList.Count > 0) && System.IO.File.Exists(aFileList[0]) && aFileList[0].EndsWith(anExtension, System.StringComparison.CurrentCultureIgnoreCase))
+                    if ((aFileList.Count > 0) && File.Exists(aFileList[0]) && aFileList[0].EndsWith(anExtension, StringComparison.CurrentCultureIgnoreCase))
                     {
                         // Setting Handled here overrides the TextBox's own drag handling, which
                         // would otherwise refuse file drops. Drops of files that do not match are

@@ -15,9 +15,9 @@ namespace rendalin.taltatro.taltatroediting
         /// Both document folders sit under the shared Public Documents location, so every user
         /// account on the machine sees the same recordings.
         /// </summary>
-        public static readonly string OBROZA_DOCUMENTS_FOLDERPATH = Path.GetFullPath(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "Obroza/").ToString());
-        public static readonly string APP_DOCUMENTS_FOLDERPATH = Path.GetFullPath(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "Obroza/WSPEED/").ToString());
-        public static readonly string RECORDINGS_FOLDERPATH = Path.GetFullPath(Path.Combine(APP_DOCUMENTS_FOLDERPATH, "Recordings/").ToString());
+        public static readonly string OBROZA_DOCUMENTS_FOLDERPATH = Path.GetFullPath(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "Obroza/"));
+        public static readonly string APP_DOCUMENTS_FOLDERPATH = Path.GetFullPath(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "Obroza/WSPEED/"));
+        public static readonly string RECORDINGS_FOLDERPATH = Path.GetFullPath(Path.Combine(APP_DOCUMENTS_FOLDERPATH, "Recordings/"));
         /// <summary>
         /// Application Main Start
         /// </summary>
@@ -33,7 +33,7 @@ namespace rendalin.taltatro.taltatroediting
             FileIOUtil.TryCreateFolder(RECORDINGS_FOLDERPATH);
 
             MainWindow tMainWnd = new MainWindow();
-            System.Windows.Application tApp = new System.Windows.Application();
+            Application tApp = new Application();
             tApp.Run(tMainWnd);
         }
     }

@@ -387,9 +387,9 @@ namespace rendalin.taltatro.taltatroediting
                 {
                     // With 2048 bins, input 2,000,000 and output 4,000,000, the scale is 2. The
                     // spectrum shrinks to 1024 bins placed at 512..1535, and the rest stays 0.
-                    var lResampleIndex = (Int32)(aFFTSamples.Length / lScale);
+                    var lResampledLength = (Int32)(aFFTSamples.Length / lScale);
 
-                    var lResampled = common.ArrayResizeInterpolator.ResizeInterpolate(aFFTSamples, lResampleIndex, common.ArrayResizeInterpolation.Linear);
+                    var lResampled = common.ArrayResizeInterpolator.ResizeInterpolate(aFFTSamples, lResampledLength, common.ArrayResizeInterpolation.Linear);
 
                     var lResult = new double[aFFTSamples.Length];
 

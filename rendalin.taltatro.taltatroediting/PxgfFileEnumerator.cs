@@ -15,8 +15,8 @@ namespace rendalin.taltatro.taltatroediting
     {
         private PxgfChunk m_tCurrentChunk;
         private PxgfFileReader m_tFileReader;
-        private long m_ulStartPosition;
-        private long m_ulStopPosition;
+        private long m_lStartPosition;
+        private long m_lStopPosition;
 
         #region CONSTRUCTOR
 
@@ -45,16 +45,16 @@ namespace rendalin.taltatro.taltatroediting
             if (aStopPosition > aFileReader.FileSize)
                 aStopPosition = aFileReader.FileSize;
 
-            m_ulStartPosition = aStartPosition;
-            m_ulStopPosition = aStopPosition;
+            m_lStartPosition = aStartPosition;
+            m_lStopPosition = aStopPosition;
 
             // An empty range is rejected, so an empty file always throws here.
-            if (m_ulStartPosition >= m_ulStopPosition)
+            if (m_lStartPosition >= m_lStopPosition)
                 throw new ArgumentException("The file start/end positions are invalid.");
 
             // The reader is positioned at construction, so the first MoveNext reads from the start
             // without a Reset.
-            m_tFileReader.FilePosition = m_ulStartPosition;
+            m_tFileReader.FilePosition = m_lStartPosition;
 
             
         }
@@ -104,11 +104,11 @@ namespace rendalin.taltatro.taltatroediting
 
             // The check runs before reading, so a chunk that starts before the stop position is
             // read in full even if it ends past it.
-            if (m_tFileReader.FilePosition >= m_ulStopPosition)
+            if (m_tFileReader.FilePosition >= m_lStopPosition)
             {
                 if (Loop)
                 {
-                    m_tFileReader.FilePosition = m_ulStartPosition;
+                    m_tFileReader.FilePosition = m_lStartPosition;
                 }
                 else
                 {
@@ -124,7 +124,7 @@ namespace rendalin.taltatro.taltatroediting
         public void Reset()
         {
             m_tCurrentChunk = null;
-            m_tFileReader.FilePosition = m_ulStartPosition;
+            m_tFileReader.FilePosition = m_lStartPosition;
         }
 
         #endregion
