@@ -30,7 +30,7 @@ namespace libpxgfnet{
         // example, with aLength 100 a handler returning 120 gives -1 and nothing is copied.
         if ( (0 < nReadLength) && ( nReadLength <= aLength) ) {
           IntPtr tDest = new IntPtr(buffer);
-          System.Runtime.InteropServices.Marshal.Copy(m_tReadBuffer, 0, tDest, nReadLength);
+          Marshal.Copy(m_tReadBuffer, 0, tDest, nReadLength);
           return nReadLength;
         }
       }
@@ -45,7 +45,7 @@ namespace libpxgfnet{
         IntPtr tDest= new IntPtr(buffer);
         // Native bytes are copied into the managed array before OnWrite, because the handler only
         // sees a byte[]. Bytes past aLength may be left over from an earlier, larger write.
-        System.Runtime.InteropServices.Marshal.Copy(tDest, m_tWriteBuffer, 0, aLength);
+        Marshal.Copy(tDest, m_tWriteBuffer, 0, aLength);
         return OnWrite(m_tWriteBuffer, aLength);
       }
       return -1;
@@ -55,7 +55,7 @@ namespace libpxgfnet{
       Boolean boReturn = true;
       Monitor.Enter(m_tLocker);     
       // Once the native part is gone, this reports invalid without asking the subclass.
-      if ((IntPtr)m_pImp == IntPtr.Zero) {
+      if (m_pImp == null) {
         boReturn = false;
       }
       Monitor.Exit(m_tLocker); 
@@ -150,8 +150,7 @@ namespace libpxgfnet{
       PXGFCHUNK_HEADER_LENGTH = 12;
       PXGFCHUNK_SYNC_WORD     = 2712847316; //0xA1B2C3D4
       // Timestamps before the Unix epoch fall below this minimum.
-      DateTime tMinTimestamp  = new DateTime(1970, 1, 1);
-      MIN_PXGF_TIMESTAMP      = (DateTime)tMinTimestamp;
+      MIN_PXGF_TIMESTAMP      = new DateTime(1970, 1, 1);
     }
   }
   
@@ -205,14 +204,12 @@ namespace libpxgfnet{
 
     private unsafe void _DisposeNative(){
       Monitor.Enter(m_tLocker); 
-      libpxgf.PxgfReader* pImp;
-      pImp = m_pImp;
+      libpxgf.PxgfReader *pImp = m_pImp;
       // Nulling m_pImp after deletion makes a second Dispose, or a later finalizer run, a no-op.
       // The lock keeps two callers from deleting the same block.
-      if ((IntPtr)pImp != IntPtr.Zero) {
-        libpxgf.PxgfReader* tImp = pImp;
-        tImp->libpxgf_PxgfReader___dtor();
-        libpxgf.PxgfReader.operator_delete(tImp);
+      if (pImp != null) {
+        pImp->libpxgf_PxgfReader___dtor();
+        libpxgf.PxgfReader.operator_delete(pImp);
       }
       m_pImp = null;
       Monitor.Exit(m_tLocker);
@@ -220,12 +217,10 @@ namespace libpxgfnet{
 
     private unsafe void _FinalizeNative(){ 
       Monitor.Enter(m_tLocker); 
-      libpxgf.PxgfReader *pImp;
-      pImp = m_pImp;
-      if ((IntPtr)pImp != IntPtr.Zero) {
-        libpxgf.PxgfReader *tImp = pImp;
-        tImp->libpxgf_PxgfReader___dtor();
-        libpxgf.PxgfReader.operator_delete(tImp);
+      libpxgf.PxgfReader *pImp = m_pImp;
+      if (pImp != null) {
+        pImp->libpxgf_PxgfReader___dtor();
+        libpxgf.PxgfReader.operator_delete(pImp);
       }
       m_pImp = null;
       Monitor.Exit(m_tLocker);
@@ -322,12 +317,10 @@ namespace libpxgfnet{
 
     private unsafe void _DisposeNative(){
       Monitor.Enter(m_tLocker);  
-      libpxgf.PxgfWriter *pImp;
-      pImp = m_pImp;
-      if ((IntPtr)pImp != IntPtr.Zero) {
-        libpxgf.PxgfWriter *tImp = pImp;
-        tImp->libpxgf_PxgfWriter___dtor();
-        libpxgf.PxgfWriter.operator_delete(tImp);
+      libpxgf.PxgfWriter *pImp = m_pImp;
+      if (pImp != null) {
+        pImp->libpxgf_PxgfWriter___dtor();
+        libpxgf.PxgfWriter.operator_delete(pImp);
       }
       m_pImp = null;
       Monitor.Exit(m_tLocker);
@@ -335,12 +328,10 @@ namespace libpxgfnet{
 
     private unsafe void _FinalizeNative(){ 
       Monitor.Enter(m_tLocker);  
-      libpxgf.PxgfWriter *pImp;
-      pImp = m_pImp;
-      if ((IntPtr)pImp != IntPtr.Zero) {
-        libpxgf.PxgfWriter *tImp = pImp;
-        tImp->libpxgf_PxgfWriter___dtor();
-        libpxgf.PxgfWriter.operator_delete(tImp);
+      libpxgf.PxgfWriter *pImp = m_pImp;
+      if (pImp != null) {
+        pImp->libpxgf_PxgfWriter___dtor();
+        libpxgf.PxgfWriter.operator_delete(pImp);
       }
       m_pImp = null;
       Monitor.Exit(m_tLocker);

@@ -94,7 +94,7 @@ namespace libpxgfnet{
 
     private unsafe void _DisposeNative(){
       Monitor.Enter(m_tLocker);
-      if ((IntPtr)m_pImp != IntPtr.Zero) {
+      if (m_pImp != null) {
         NativeImp.Delete(m_pImp);
       }
       m_pImp = null;
@@ -118,7 +118,7 @@ namespace libpxgfnet{
 
     private unsafe void _DisposeNative(){
       Monitor.Enter(m_Locker);
-      if ((IntPtr)m_pImp != IntPtr.Zero) {
+      if (m_pImp != null) {
         libpxgf.PxgfChunk.Delete(m_pImp);
       }
       m_pImp = null;

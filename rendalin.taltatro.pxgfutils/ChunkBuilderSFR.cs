@@ -84,7 +84,7 @@ namespace rendalin.taltatro.pxgfutils
 			var callback = ChunkBuilt; // Single point-of-access event pointer
 			foreach (var sample in aSamples)
 			{
-				this.m_SampleBuffer[this.m_SampleBufferIdx++] = (float)sample;
+				this.m_SampleBuffer[this.m_SampleBufferIdx++] = sample;
 				if (m_SampleBufferIdx == m_SampleBuffer.Length)
 				{
 					// The index is reset before the handler runs, so the handler sees an empty

@@ -109,8 +109,7 @@ namespace rendalin.taltatro.pxgfutils
 				{
 					// A fraction of 0.5 on a 1000-byte file seeks to byte 500; clamping happens in
 					// FilePosition.
-					long tPosition = (long)(value * m_tFileStream.Length);
-					FilePosition = tPosition;
+					FilePosition = (long)(value * m_tFileStream.Length);
 				}
 			}
 		}

@@ -8,8 +8,7 @@ namespace rendalin.taltatro.pxgfutils
 	public partial class PxgfFileReader
 	{
 		/// <summary>
-		/// Only created when the device opened the file, so seeking before a successful open
-		/// dereferences null.
+		/// Only created when the device opened the file; null until then.
 		/// </summary>
 		private PxgfReader m_tReader;
 		private PxgfFileReadDevice m_tDevice;
@@ -143,7 +142,7 @@ namespace rendalin.taltatro.pxgfutils
 				// file gives 40 s; it is 0 until something has been read.
 				if (IsFileOpen && 0 < FilePositionNorm)
 				{
-					return 1.0d * (double)ReadSecs / (double)FilePositionNorm;
+					return ReadSecs / FilePositionNorm;
 				}
 				return 0;
 			}

@@ -123,8 +123,7 @@ namespace rendalin.taltatro.pxgfutils
 
             while (aChunkSource.MoveNext())
             {
-                PxgfChunk lPxgfChunk;
-                lPxgfChunk = aChunkSource.Current;
+                PxgfChunk lPxgfChunk = aChunkSource.Current;
 
                 // The chunk is already taken from the source here, so stopping drops it
                 // undelivered.
@@ -166,7 +165,7 @@ namespace rendalin.taltatro.pxgfutils
                         if (Status == ChunkReaderStatus.Stop)
                             break;
                     }
-                    // The break above only leaves the wait: without this the chunk was still handed on after Stop.
+                    // The break above only leaves the wait; this one keeps the chunk from being handed on after Stop.
                     if (Status == ChunkReaderStatus.Stop)
                         break;
                     
@@ -196,7 +195,7 @@ namespace rendalin.taltatro.pxgfutils
         }
         
         private const int TASK_SLEEP_MS = 5;
-        private const int SAMPLE_RATE_CHUNK_TYPE = 1397907295;
+        private const int SAMPLE_RATE_CHUNK_TYPE = (int)PxgfChunkType.SampleRate;
 
         private object m_tLocker = new object();
         private Task m_tReadChunksTask;

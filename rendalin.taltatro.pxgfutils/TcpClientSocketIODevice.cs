@@ -127,7 +127,7 @@ namespace rendalin.taltatro.pxgfutils
 				try
 				{
 					tSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-					// DontLinger is a Windows socket option: elsewhere setting it throws, which failed every connect.
+					// DontLinger is a Windows socket option: elsewhere setting it throws.
 					if (OperatingSystem.IsWindows())
 						tSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.DontLinger, false);
 					tSocket.SendTimeout = 500;
@@ -182,7 +182,7 @@ namespace rendalin.taltatro.pxgfutils
 			_StopConnectionWatch();
 			m_boWatchConnection = true;
 			// On its own thread: the watcher blocks for its whole life, and a pool thread held so
-			// starves the pool the connect completes on, so connects timed out on two cores.
+			// starves the pool the connect completes on.
 			m_tConnectionWatchTask = Task.Factory.StartNew(_ConnectionWatch, TaskCreationOptions.LongRunning);
 		}
 
@@ -217,35 +217,34 @@ namespace rendalin.taltatro.pxgfutils
 				{
 					if (IsConnected)
 					{
-						bool tConnected = false;
+						bool tLinkLost = false;
 						try
 						{
 							// Readable with zero bytes on peek means the peer closed; an error or
-							// a socket gone meanwhile also means the link is dead. The flag name
-							// tConnected actually marks a lost link here.
+							// a socket gone meanwhile also means the link is dead.
 							if(m_tSocket.Poll(0, SelectMode.SelectRead))
 							{
 								byte[] tPeekBuffer = new byte[1];
 								if(0 == m_tSocket.Receive(tPeekBuffer, SocketFlags.Peek))
 								{
-									tConnected = true;
+									tLinkLost = true;
 								}
 							}
 						}
 						catch (SocketException)
 						{
-							tConnected = true;
+							tLinkLost = true;
 						}
 						catch (NullReferenceException)
 						{
-							tConnected = true;
+							tLinkLost = true;
 						}
 						catch (ObjectDisposedException)
 						{
-							tConnected = true;
+							tLinkLost = true;
 						}
 
-						if (tConnected)
+						if (tLinkLost)
 						{
 							lock (m_tLocker)
 							{

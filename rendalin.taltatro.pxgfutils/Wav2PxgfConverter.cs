@@ -169,7 +169,7 @@ namespace rendalin.taltatro.pxgfutils
 			};
 
 			// Every chunk the builders complete is written straight to the writer.
-			Action<PxgfChunk> lHeadersPusher = (PxgfChunk aChunk) => {
+			Action<PxgfChunk> lChunkPusher = (PxgfChunk aChunk) => {
 				aPxgfWriter.Write (aChunk); 
 			};
 
@@ -193,7 +193,7 @@ namespace rendalin.taltatro.pxgfutils
 				var lConverter = new SampleRateConverter (4800, lSourceSampleRate, lTargetSampleRate);
 
 				var lPxgfChunkBuilder = new ChunkBuilderSFIQ (1023);
-				lPxgfChunkBuilder.ChunkBuilt += lHeadersPusher;
+				lPxgfChunkBuilder.ChunkBuilt += lChunkPusher;
 
 				do
 				{
@@ -238,8 +238,8 @@ namespace rendalin.taltatro.pxgfutils
 
 				var lPxgfChunkBuilderIQ = new ChunkBuilderSSIQ (2048 - 1);	// -1 для возможности точной передачи начального времени с точностью до 1 нс
 				var lPxgfChunkBuilderR = new ChunkBuilderSSR (2048 * 2 - 2);	// -2 для возможности точной передачи начального времени с точностью до 1 нс
-				lPxgfChunkBuilderIQ.ChunkBuilt += lHeadersPusher;
-				lPxgfChunkBuilderR.ChunkBuilt += lHeadersPusher;
+				lPxgfChunkBuilderIQ.ChunkBuilt += lChunkPusher;
+				lPxgfChunkBuilderR.ChunkBuilt += lChunkPusher;
 
 				do
 				{

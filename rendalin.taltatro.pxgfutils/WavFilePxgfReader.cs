@@ -42,12 +42,12 @@ namespace rendalin.taltatro.pxgfutils
          m_unSinceLastHeader = ByteRate; //Insert header at the start
          // Sample rate is scaled by one million before being passed to the rate and bandwidth
          // chunks, e.g. 48000 Hz becomes 48000000000.
-         UInt64 ulSampleRateNano = SampleRate*1000000UL;
+         UInt64 ulSampleRateMicroHz = SampleRate*1000000UL;
          m_tPxgfHeader = new PxgfChunk[]
                          {
-                            new PxgfChunk_SR(ulSampleRateNano),
+                            new PxgfChunk_SR(ulSampleRateMicroHz),
                             new PxgfChunk_CF(0),
-                            new PxgfChunk_BW(ulSampleRateNano),
+                            new PxgfChunk_BW(ulSampleRateMicroHz),
                             new PxgfChunk_SIQP(true)
                          };
          // Picks the per-sample converter for this file's channel count and bit depth; it must run
@@ -85,7 +85,7 @@ namespace rendalin.taltatro.pxgfutils
          }
          else
          { //Reads samples
-            Int64 tmpLong = FilePosition;
+            Int64 lStartPosition = FilePosition;
             var samples = new TComplexI16[aSampleCount];
             // Returns fewer than aSampleCount samples near end of file; the chunk takes only
             // those, not the unfilled slots.
@@ -96,7 +96,7 @@ namespace rendalin.taltatro.pxgfutils
                tReturn = new PxgfChunk_SSIQ(DateTime.UtcNow, samples.Take(nRead).ToArray());
                // Counts file bytes actually consumed, not samples, so the one-second threshold
                // matches ByteRate.
-               Int64 lChunkSize = FilePosition - tmpLong;
+               Int64 lChunkSize = FilePosition - lStartPosition;
                m_unSinceLastHeader += (UInt32) lChunkSize;
             }
          }

@@ -184,8 +184,7 @@ namespace rendalin.taltatro.pxgfutils
 		{
 			if (IsFileOpen && (aLength > 0))
 			{
-				var lSamples = m_tReader.ReadBytes (aLength);
-				return lSamples;
+				return m_tReader.ReadBytes (aLength);
 			}
 
 			return new byte[0];
@@ -242,8 +241,7 @@ namespace rendalin.taltatro.pxgfutils
 				{
 					// Rounds down to a whole sample set, relative to the data start; for example,
 					// with 6-byte sets, 100 becomes 96.
-					var lDelta = value % SampleSetSize;
-					value -= lDelta; //Кратно размеру выборки
+					value -= value % SampleSetSize; //Кратно размеру выборки
 
 					m_tFileStream.Position = HeaderSize + value;
 				}
@@ -267,8 +265,7 @@ namespace rendalin.taltatro.pxgfutils
 					value = 0;
 				}
 
-				var lNewDataPos = (long)(value * DataSize);
-				DataPosition = lNewDataPos;
+				DataPosition = (long)(value * DataSize);
 			}
 		}
 

@@ -89,8 +89,8 @@ namespace rendalin.taltatro.pxgfutils
          m_tWriter.Write((Int16) aFormat.ChannelCount);
          m_tWriter.Write((Int32) aFormat.SampleRate);
          // Byte rate, e.g. 44100 Hz, 2 channels, 16 bits gives 176400.
-         Int64 temp = aFormat.SampleRate*aFormat.ChannelCount*nBitsPerSample/8;
-         m_tWriter.Write((Int32) temp);
+         Int64 lByteRate = aFormat.SampleRate*aFormat.ChannelCount*nBitsPerSample/8;
+         m_tWriter.Write((Int32) lByteRate);
          // Block align is bytes per sample set, e.g. 2 channels of 16 bits give 4.
          Int32 blockSize = aFormat.ChannelCount*(UInt16) aFormat.BitsPerSample/8;
          m_tWriter.Write((Int16) blockSize);
