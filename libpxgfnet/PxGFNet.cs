@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 using System.Threading;
 using libpxgf;
@@ -98,7 +97,6 @@ namespace libpxgfnet{
       return OnWrite(tData, tData.Length);
     }
     
-    [HandleProcessCorruptedStateExceptions]
     protected virtual void Dispose(Boolean disposing){
       if (disposing) {
         _DisposeNative();
@@ -131,7 +129,6 @@ namespace libpxgfnet{
 
     internal unsafe libpxgf.PxgfChunk* Imp { get { return m_pImp; } }
 
-    [HandleProcessCorruptedStateExceptions]
     protected virtual void Dispose(Boolean disposing){
       if (disposing) {
         _DisposeNative();
@@ -238,7 +235,6 @@ namespace libpxgfnet{
 
     internal unsafe libpxgf.PxgfReader* Imp { get { return m_pImp; } }
 
-    [HandleProcessCorruptedStateExceptions]
     protected virtual void Dispose(Boolean disposing){
       if (disposing) {
         _DisposeNative();
@@ -365,7 +361,6 @@ namespace libpxgfnet{
     
     internal unsafe libpxgf.PxgfWriter* Imp { get { return m_pImp; } }
 
-    [HandleProcessCorruptedStateExceptions]
     protected virtual void Dispose(Boolean disposing){
       if (disposing) {
         _DisposeNative();

@@ -89,7 +89,6 @@ namespace rendalin.taltatro.fft
             }
         }
 
-        [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
         protected virtual void Dispose(bool disposing)
         {
             if (disposing)

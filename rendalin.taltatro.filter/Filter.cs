@@ -1,8 +1,6 @@
 #define REMOVE_UNSAFE
 using System;
 using System.Runtime.CompilerServices;
-using System.Runtime.InteropServices;
-using System.Runtime.ExceptionServices;
 
 namespace rendalin.taltatro.filter
 {
@@ -59,8 +57,7 @@ namespace rendalin.taltatro.filter
 		}
 
 #if REMOVE_UNSAFE
-		[HandleProcessCorruptedStateExceptions]
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		protected virtual void Dispose(bool disposing)
 		{
 			if (disposing){
 				this._safe_clean();

@@ -5,8 +5,6 @@
 #endregion
 
 using System;
-using System.Runtime.ExceptionServices;
-using System.Runtime.InteropServices;
 
 namespace rendalin.taltatro.samplerateconverter
 {
@@ -307,8 +305,7 @@ namespace rendalin.taltatro.samplerateconverter
 
         #region デストラクタ 関連
 
-        [HandleProcessCorruptedStateExceptions]
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
             if (disposing)
             {

@@ -1,6 +1,4 @@
 using System;
-using System.Runtime.ExceptionServices;
-using System.Runtime.InteropServices;
 using System.Threading;
 
 namespace rendalin.taltatro.wspeedplayer
@@ -123,8 +121,7 @@ namespace rendalin.taltatro.wspeedplayer
 
 		}
 
-		[HandleProcessCorruptedStateExceptions]
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		protected virtual void Dispose(bool disposing)
 		{
 			// Dispose() passes true; false is the finalization path.
 			if (disposing)
