@@ -39,8 +39,7 @@ namespace rendalin.taltatro.pxgfutils
 					using (var lREnum = lChunkSFR.RSamples.GetEnumerator())
 						while (lREnum.MoveNext())
 						{
-							double lReal = lREnum.Current;
-							yield return new TComplex() {I = lReal};
+							yield return new TComplex() {I = lREnum.Current};
 						}
 					break;
 				case PxgfChunkType.SensorShortReal:

@@ -208,7 +208,7 @@ namespace rendalin.taltatro.pxgfutils
       {
          Int32 nByteIdx = aSampleIdx*SampleSetSize;
          Byte[] aTemp = new byte[] {0, aData[nByteIdx], aData[nByteIdx + 1], aData[nByteIdx + 2]};
-         Single fTemp = BitConverter.ToInt32(aTemp, 0)/2147483647.0f;
+         Single fTemp = BitConverter.ToInt32(aTemp, 0)/(float)Int32.MaxValue;
          aSamples[aSampleIdx].I = (Int16) (fTemp*(Double) Int16.MaxValue);
       }
 
@@ -216,10 +216,10 @@ namespace rendalin.taltatro.pxgfutils
       {
          Int32 nByteIdx = aSampleIdx*SampleSetSize;
          Byte[] aTemp = new byte[] {0, aData[nByteIdx], aData[nByteIdx + 1], aData[nByteIdx + 2]};
-         var fTemp = BitConverter.ToInt32(aTemp, 0)/2147483647.0f;
+         var fTemp = BitConverter.ToInt32(aTemp, 0)/(float)Int32.MaxValue;
          aSamples[aSampleIdx].I = (Int16) (fTemp*(Double) Int16.MaxValue);
          aTemp = new byte[] {0, aData[nByteIdx + 3], aData[nByteIdx + 4], aData[nByteIdx + 5]};
-         fTemp = BitConverter.ToInt32(aTemp, 0)/2147483647.0f;
+         fTemp = BitConverter.ToInt32(aTemp, 0)/(float)Int32.MaxValue;
          aSamples[aSampleIdx].Q = (Int16) (fTemp*(Double) Int16.MaxValue);
       }
 

@@ -119,7 +119,7 @@ namespace rendalin.taltatro.pxgfutils
             // The RIFF size excludes the 8 bytes of the RIFF tag and its own size field.
             m_tWriter.Seek((Int32) m_lFileSizePosition, SeekOrigin.Begin);
             m_tWriter.Write((Int32) (m_tFileStream.Length - 8));
-            m_tFileStream.Seek((Int32) m_lDataSizePosition, SeekOrigin.Begin);
+            m_tFileStream.Seek(m_lDataSizePosition, SeekOrigin.Begin);
             // Data size is computed from the stream length, so it stays correct even for bytes
             // written outside Write.
             m_tWriter.Write((UInt32) (m_tFileStream.Length - m_lDataStartPosition));
@@ -158,7 +158,7 @@ namespace rendalin.taltatro.pxgfutils
             DataSize += (UInt32) aData.Length;
             // Seconds written grow by bytes divided by ByteRate, e.g. 88200 bytes at 176400 B/s
             // add 0.5.
-            WritenSecs += (0.0 + aData.Length)/ByteRate;
+            WritenSecs += (double)aData.Length/ByteRate;
          }
       }
 
